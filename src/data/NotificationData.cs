@@ -1,0 +1,11 @@
+using System;
+
+namespace mobi.garnodor.data
+{
+    [Serializable]
+    public class NotificationData
+    {
+        public int inactiveId;
+        public int offlineEarningsLimitId;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace mobi.garnodor.util
+{
+	public class GameViewScaleFixer : MonoBehaviour 
+	{
+	}
+}
