@@ -463,9 +463,7 @@ namespace mobi.garnodor
             else
             {
                 UnityEngine.Random.seed = DateTime.Now.Millisecond;
-                // The int Random.Range excludes the max, so the last child is never picked for a
-                // minion.
-                curAvatarIndex = UnityEngine.Random.Range(0, models.transform.childCount - 1);
+                curAvatarIndex = UnityEngine.Random.Range(0, models.transform.childCount);
             }
 
             activeModel = models.transform.GetChild(curAvatarIndex).gameObject;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using mobi.garnodor.data;
 using mobi.garnodor.screen;
+using mobi.garnodor.util;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -262,8 +263,7 @@ namespace mobi.garnodor
             gd.tempData.currentWeaponCost = cost;
 
             var isSlotAvailable = levelGenerator.FindEmptySlot() != -1;
-            // Gold must be strictly greater than the cost, so an exact match can't buy.
-            var isGoldEnough = gd.persistentData.playerData.playerGold > cost;
+            var isGoldEnough = gd.persistentData.playerData.playerGold >= cost;
 
             BuyWeaponButton.interactable = isSlotAvailable && isGoldEnough;
             BuyWeaponNameText.GetComponent<I2.Loc.LocalizationParamsManager>().SetParameterValue("Num",

@@ -163,59 +163,14 @@ namespace mobi.garnodor
 
 		private void BuyProductId(string productId)
 		{
-			string product = productId.Substring(StoreProductIdPrefix.Length);
-
-			if (product.Equals(StoreProduct.Diamond1.ToString()))
+			// The store calls ProcessPurchase, which credits the pack, once the purchase is paid.
+			if (IsInitialized())
 			{
-				GameDataController.Instance.UpdateCrystal(30);
-			}
-			else if (product.Equals(StoreProduct.Diamond2.ToString()))
-			{
-				GameDataController.Instance.UpdateCrystal(180);
-			}
-			else if (product.Equals(StoreProduct.Diamond3.ToString()))
-			{
-				GameDataController.Instance.UpdateCrystal(420);
-			}
-			else if (product.Equals(StoreProduct.Diamond4.ToString()))
-			{
-				GameDataController.Instance.UpdateCrystal(960);
-			}
-			else if (product.Equals(StoreProduct.Diamond5.ToString()))
-			{
-				GameDataController.Instance.UpdateCrystal(2550);
-			}
-			else if (product.Equals(StoreProduct.Diamond6.ToString()))
-			{
-				GameDataController.Instance.UpdateCrystal(5700);
-			}
-			else if (product.Equals(StoreProduct.Gold1.ToString()))
-			{
-				GameDataController.Instance.AddGoldWithMultiplier(30);
-			}
-			else if (product.Equals(StoreProduct.Gold2.ToString()))
-			{
-				GameDataController.Instance.AddGoldWithMultiplier(180);
-			}
-			else if (product.Equals(StoreProduct.Gold3.ToString()))
-			{
-				GameDataController.Instance.AddGoldWithMultiplier(420);
-			}
-			else if (product.Equals(StoreProduct.Gold4.ToString()))
-			{
-				GameDataController.Instance.AddGoldWithMultiplier(960);
-			}
-			else if (product.Equals(StoreProduct.Gold5.ToString()))
-			{
-				GameDataController.Instance.AddGoldWithMultiplier(2550);
-			}
-			else if (product.Equals(StoreProduct.Gold6.ToString()))
-			{
-				GameDataController.Instance.AddGoldWithMultiplier(5700);
+				_storeController.InitiatePurchase(productId);
 			}
 			else
 			{
-				Debug.Log(string.Format("ProcessPurchase: FAIL. Unrecognized product: '{0}'", productId));
+				Debug.Log("BuyProductId FAIL. Not initialized.");
 			}
 		}
 		#endregion

@@ -152,9 +152,11 @@ namespace mobi.garnodor
             else if (state == TutorialState.PurchaseFromStore)
             {
                 UiController.Instance.ShowAndAdvanceTutorialScreen();
-                // In the store tutorial step the result of SpawnWeapon is not checked, so gold is
-                // charged even without a free slot.
-                SpawnWeapon(typeId, true);
+                if (!SpawnWeapon(typeId, true))
+                {
+                    ErrorTextController.Instance.ShowError(ScriptLocalization.ErrorNoSpace);
+                    return;
+                }
             }
             else if (!SpawnWeapon(typeId, true))
             {
@@ -170,9 +172,7 @@ namespace mobi.garnodor
             };
             AnalyticsWrapper.LogEvent("weaponPurchased", analyticsData);
 
-            // UpdateGold is passed the cost as is, while the crystal path negates its value; the
-            // sign convention belongs to GameDataController.
-            gd.UpdateGold(coinValue);
+            gd.UpdateGold(-coinValue);
             // Raises boughtCount for typeId, which feeds the next price through
             // GetWeaponInstanceCost.
             SaveSpawnedWeapon(typeId);

@@ -46,7 +46,9 @@ namespace mobi.garnodor
 			if(pauseStatus)
 			{
 				AndroidNotificationCenter.CancelNotification(GameDataController.Instance.persistentData.notificationData.offlineEarningsLimitId);
-				GameDataController.Instance.CalculateTimeForOfflineEarningLimit();
+				// Offline progress runs at a tenth of real time.
+				SendNotification(NotificationType.OfflineLimitReached,
+					DateTime.Now.AddSeconds(GameDataController.Instance.CalculateTimeForOfflineEarningLimit() * 10));
 			}
 		}
 

@@ -42,6 +42,9 @@ namespace mobi.garnodor
 
         public void GainMergeXp(int level, bool newLevelMerge)
         {
+            var miscData = gd.staticData.miscData;
+            var baseMergeXp = newLevelMerge ? miscData.baseNewMergeXp : miscData.baseMergeXp;
+            GainXp((int) (baseMergeXp * Mathf.Pow(miscData.mergeXpModifier, level - 1)));
         }
 
         public void GainBossXp(int bossLevel)

@@ -119,10 +119,21 @@ namespace mobi.garnodor
 
         public void ShowCurrencyStoreScreenWithGoldTab()
         {
+            StartCoroutine(ActivateGoldTabRoutine(ShowCurrencyStoreScreen()));
         }
 
         public void ShowCurrencyStoreScreenWithCrystalTab()
         {
+            ShowCurrencyStoreScreen();
+        }
+
+        private IEnumerator ActivateGoldTabRoutine(CurrencyStoreScreenController screen)
+        {
+            // The screen's OnEnable selects the crystal tab when it is shown, so the gold tab is
+            // selected after that.
+            while (!screen.gameObject.activeSelf)
+                yield return null;
+            screen.ActivateGoldPanel();
         }
 
         public void ShowNewMergeScreen()

@@ -1,0 +1,8 @@
+namespace mobi.garnodor
+{
+    public enum StoreCategoryType
+    {
+        Gold,
+        Crystal
+    }
+}

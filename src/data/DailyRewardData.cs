@@ -1,0 +1,10 @@
+using System;
+
+namespace mobi.garnodor.data
+{
+    [Serializable]
+    public class DailyRewardData : RewardData
+    {
+        public int subTextId;
+    }
+}
