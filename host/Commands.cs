@@ -135,14 +135,19 @@ namespace Host
                 o.WriteLine("platform: " + Slots(gd, gd.persistentData.PlatformSlots, gd.staticData.platformSlots));
             }
             o.WriteLine("hud: " + Buttons(Scene.Hud.transform));
+            GiftChestController chest = FindChest();
+            if (chest)
+            {
+                o.WriteLine("gift chest flying at x {0:0.0} (missed at 24.9): tap chest", chest.transform.position.x);
+            }
             foreach (Transform screen in OpenScreens())
             {
                 string title = screen.name.Replace("Screen", "");
-                if (screen.GetComponent<TutorialScreenController>() && TutorialScreenController.TargetObject &&
-                    TutorialScreenController.TargetObject.activeInHierarchy)
+                if (screen.GetComponent<TutorialScreenController>())
                 {
-                    title += " (step " + gd.persistentData.persistentPlayerData.tutorialState + ", target " +
-                             TutorialScreenController.TargetObject.name + ")";
+                    GameObject target = TutorialScreenController.TargetObject;
+                    title += " (step " + gd.persistentData.persistentPlayerData.tutorialState +
+                             (target && target.activeInHierarchy ? ", target " + target.name : "") + ")";
                 }
                 o.WriteLine("screen {0}: {1}", title, Describe(screen));
             }
@@ -211,12 +216,20 @@ namespace Host
         {
             List<string> texts = new List<string>();
             List<string> items = new List<string>();
+            int locked = 0;
             Walk(screen, t =>
             {
-                if (t != screen && (t.GetComponent<WeaponStoreItemController>() || t.GetComponent<CurrencyStoreItemController>() ||
-                                    t.GetComponent<DailyRewardItemController>()))
+                if (t != screen && IsItem(t))
                 {
-                    items.Add("\n    " + Texts(t) + " " + Buttons(t));
+                    string buttons = Buttons(t);
+                    if (buttons.Length == 0 && t.GetComponent<WeaponStoreItemController>())
+                    {
+                        locked++;
+                    }
+                    else
+                    {
+                        items.Add("\n    " + Texts(t) + " " + buttons);
+                    }
                     return false;
                 }
                 TextMeshProUGUI text = t.GetComponent<TextMeshProUGUI>();
@@ -226,7 +239,14 @@ namespace Host
                 }
                 return true;
             });
-            return string.Join(" ", texts) + " " + Buttons(screen, true) + string.Concat(items);
+            return string.Join(" ", texts) + " " + Buttons(screen, true) + string.Concat(items) +
+                   (locked > 0 ? "\n    (" + locked + " more items locked)" : "");
+        }
+
+        static bool IsItem(Transform t)
+        {
+            return t.GetComponent<WeaponStoreItemController>() || t.GetComponent<CurrencyStoreItemController>() ||
+                   t.GetComponent<DailyRewardItemController>();
         }
 
         static string Texts(Transform root)
@@ -250,7 +270,7 @@ namespace Host
             List<string> names = new List<string>();
             Walk(root, t =>
             {
-                if (skipItems && t != root && t.GetComponent<WeaponStoreItemController>())
+                if (skipItems && t != root && IsItem(t))
                 {
                     return false;
                 }
@@ -442,8 +462,7 @@ namespace Host
             }
             else if (target == "chest")
             {
-                GiftChestController chest = Engine.Objects.Where(o => o.activeInHierarchy)
-                    .Select(o => o.GetComponent<GiftChestController>()).FirstOrDefault(c => c);
+                GiftChestController chest = FindChest();
                 if (!chest)
                 {
                     output.WriteLine("no gift chest in sight");
@@ -453,15 +472,18 @@ namespace Host
             }
             else
             {
-                SlotInstance slot = Slot(target);
-                if (slot == null)
+                // A slot id, or "crate" for the first crate in the merge area.
+                SlotInstance slot = target == "crate"
+                    ? GameDataController.Instance.persistentData.MergeSlots.FirstOrDefault(m => m.model && m.model.GetComponentInChildren<CrateController>())
+                    : Slot(target);
+                if (slot == null && target != "crate")
                 {
                     return;
                 }
-                CrateController crate = slot.model.GetComponentInChildren<CrateController>();
+                CrateController crate = slot != null ? slot.model.GetComponentInChildren<CrateController>() : null;
                 if (!crate)
                 {
-                    output.WriteLine("no crate in slot " + target);
+                    output.WriteLine("no crate " + (slot != null ? "in slot " : "") + target);
                     return;
                 }
                 point = OnScreen(crate.transform.position + Vector3.up);
@@ -484,6 +506,11 @@ namespace Host
                 Engine.HoldKey(key);
             }
             Frames(1);
+        }
+
+        static GiftChestController FindChest()
+        {
+            return Engine.Objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<GiftChestController>()).FirstOrDefault(c => c);
         }
 
         SlotInstance Slot(string id)

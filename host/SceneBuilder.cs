@@ -305,11 +305,11 @@ namespace Host
             Text("DurationText", spin.transform, 1040f, 2180f, "NextSpinHoursMinutes");
             spin.gameObject.AddComponent<SpinButtonController>();
 
-            game.TapDamageText = Text("TapDamageText", hud, 160f, 1650f);
-            game.WeaponsDpsText = Text("WeaponsDpsText", hud, 160f, 1600f);
+            game.TapDamageText = Text("TapDamageText", hud, 160f, 1650f, null, "0");
+            game.WeaponsDpsText = Text("WeaponsDpsText", hud, 160f, 1600f, null, "0");
             RectTransform dps = Rect("DpsMeter", hud, 160f, 1550f, 200f, 50f);
             s.DpsMeter = dps.gameObject.AddComponent<DpsMeterController>();
-            s.DpsMeter.DpsMeterText = Text("DpsMeterText", dps, 160f, 1550f);
+            s.DpsMeter.DpsMeterText = Text("DpsMeterText", dps, 160f, 1550f, null, "0");
 
             game.BuyWeaponButton = Btn("BuyWeaponButton", hud, CX, 190f, 420f, 220f, () => ui().OnSpawnWeaponButtonClicked());
             game.BuyWeaponCostText = Text("BuyWeaponCostText", game.BuyWeaponButton.transform, CX, 150f);
@@ -470,6 +470,8 @@ namespace Host
             currency.GoldPanelContainer = Rect("Container", currency.GoldPanel, CX, 1200f, 1000f, 1200f);
             currency.CrystalPanel = Rect("CrystalPanel", currency.transform, CX, 1200f, 1000f, 1200f);
             currency.CrystalPanelContainer = Rect("Container", currency.CrystalPanel, CX, 1200f, 1000f, 1200f);
+            Text("Title", currency.GoldPanel, CX, 1780f, null, "GOLD PACKS");
+            Text("Title", currency.CrystalPanel, CX, 1780f, null, "CRYSTAL PACKS");
             currency.CurrencyStoreItemPrefab = CurrencyStoreItemPrefab(prefabs);
 
             RateGameScreenController rate = Screen<RateGameScreenController>(root, "RateGameScreen");
@@ -497,7 +499,9 @@ namespace Host
             RectTransform description = Rect("DescriptionContainer", tutorial.transform, CX, 1700f, 900f, 300f);
             Set(tutorial, "DescriptionContainer", description.gameObject);
             Set(tutorial, "TutorialText", Text("TutorialText", description, CX, 1700f, ""));
-            Set(tutorial, "OkButton", Btn("OkButton", tutorial.transform, CX, 1450f, 300f, 120f, tutorial.OnTutorialCompleted).gameObject);
+            // A scene (persistent) listener: a delegate of its own, which the tutorial's RemoveListener(OnTutorialCompleted)
+            // on its current target (often this button) must not remove.
+            Set(tutorial, "OkButton", Btn("OkButton", tutorial.transform, CX, 1450f, 300f, 120f, () => tutorial.OnTutorialCompleted()).gameObject);
             RectTransform hands = Rect("Hands", tutorial.transform, 0f, 0f);
             Set(tutorial, "Hand1", Inactive(Img("Hand1", hands, 0f, 0f, 120f, 120f).gameObject));
             Set(tutorial, "Hand2", Inactive(Img("Hand2", hands, 0f, 0f, 120f, 120f).gameObject));

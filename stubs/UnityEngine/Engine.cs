@@ -27,6 +27,7 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> keysPending = new HashSet<KeyCode>();
         static bool loaded;
         static int frame;
+        static double clock;
         static bool pressPending;
         static bool releasePending;
         static Vector2 releasePosition;
@@ -59,6 +60,7 @@ namespace UnityEngine
             frame = 0;
             pressPending = releasePending = false;
             mouseTarget = null;
+            clock = 0;
             Time.deltaTime = Time.time = Time.realtimeSinceStartup = 0f;
             Input.Clear();
             Application.persistentDataPath = persistentDataPath;
@@ -82,12 +84,10 @@ namespace UnityEngine
         {
             frame++;
             Time.deltaTime = step;
-            Time.time += step;
-            Time.realtimeSinceStartup += step;
-            Input.keys.Clear();
+            clock += step;
+            Time.time = Time.realtimeSinceStartup = (float)clock;
             Input.keys.UnionWith(keysPending);
             keysPending.Clear();
-            Input.buttonDown = Input.buttonUp = false;
 
             if (pressPending)
             {
@@ -153,6 +153,8 @@ namespace UnityEngine
             }
             coroutines.RemoveAll(co => co.done);
 
+            Input.keys.Clear();
+            Input.buttonDown = Input.buttonUp = false;
             Object[] doomed = toDestroy.ToArray();
             toDestroy.Clear();
             foreach (Object o in doomed)
@@ -212,13 +214,17 @@ namespace UnityEngine
             }
         }
 
+        // To every behaviour (enabled or not) of the active objects.
         static void Broadcast(string message, params object[] args)
         {
             foreach (GameObject go in objects.ToArray())
             {
-                if (go.activeInHierarchy)
+                foreach (Component c in go.components.ToArray())
                 {
-                    Send(go, message, args);
+                    if (c is Behaviour b && !b.destroyed && go.activeInHierarchy)
+                    {
+                        Call(b, message, args);
+                    }
                 }
             }
         }
