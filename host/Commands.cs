@@ -18,7 +18,7 @@ namespace Host
 {
     public class Commands
     {
-        const string Usage = "commands: show | click NAME[#N] | set NAME VALUE | drag FROM TO|trash | tap [SLOT|chest] | " +
+        public const string Usage = "commands: show | click NAME[#N] | set NAME VALUE | drag FROM TO|trash | tap [SLOT|crate|chest] | " +
                              "key NAME[+NAME] | wait SECONDS | pause | resume | quit";
 
         readonly TextWriter output;
@@ -38,52 +38,37 @@ namespace Host
 
         public Scene Scene { get; }
 
+        static GameDataController Data => GameDataController.Instance;
+
         // Runs one command line; false after quit.
         public bool Run(string line)
         {
-            string[] words = (line ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0)
+            string[] w = (line ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            string a1 = w.Length > 1 ? w[1] : null, a2 = w.Length > 2 ? w[2] : null;
+            try
             {
-                return true;
+                switch (w.Length > 0 ? w[0].ToLowerInvariant() : "")
+                {
+                    case "": break;
+                    case "show": output.Write(Show()); break;
+                    case "click" when a1 != null: Click(a1, a2); break;
+                    case "set" when a2 != null: Click(a1, null, a2); break;
+                    case "drag" when a2 != null: Drag(a1, a2); break;
+                    case "tap": Tap(a1); break;
+                    case "key" when a1 != null: Key(a1); break;
+                    case "wait" when float.TryParse(a1, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
+                        Frames((int)Math.Round(seconds * 60f));
+                        break;
+                    case "pause": Engine.Pause(true); break;
+                    case "resume": Engine.Pause(false); Frames(1); break;
+                    case "quit": Engine.Quit(); return false;
+                    default: output.WriteLine("unknown command: " + line.Trim() + "\n" + Usage); break;
+                }
             }
-            string arg1 = words.Length > 1 ? words[1] : null;
-            string arg2 = words.Length > 2 ? words[2] : null;
-            switch (words[0].ToLowerInvariant())
+            catch (Exception e)
             {
-                case "show":
-                    output.Write(Show());
-                    break;
-                case "click" when arg1 != null:
-                    Click(arg1, arg2);
-                    break;
-                case "set" when arg2 != null:
-                    SetValue(arg1, arg2);
-                    break;
-                case "drag" when arg2 != null:
-                    Drag(arg1, arg2);
-                    break;
-                case "tap":
-                    Tap(arg1);
-                    break;
-                case "key" when arg1 != null:
-                    Key(arg1);
-                    break;
-                case "wait" when arg1 != null && float.TryParse(arg1, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
-                    Frames((int)Math.Round(seconds * 60f));
-                    break;
-                case "pause":
-                    Engine.Pause(true);
-                    break;
-                case "resume":
-                    Engine.Pause(false);
-                    Frames(1);
-                    break;
-                case "quit":
-                    Engine.Quit();
-                    return false;
-                default:
-                    output.WriteLine("unknown command: " + line.Trim() + "\n" + Usage);
-                    break;
+                // As Unity's event system does with a throwing UI handler: logged, and the game goes on.
+                Console.Error.WriteLine(e.GetType().Name + ": " + e.Message + Environment.NewLine + e.StackTrace);
             }
             return true;
         }
@@ -106,10 +91,7 @@ namespace Host
             foreach (Transform item in container.transform)
             {
                 if (seenTexts.Add(item.gameObject.GetInstanceID()))
-                {
-                    TextMeshProUGUI text = item.GetComponentInChildren<TextMeshProUGUI>(true);
-                    into.Add(kind + (text != null ? text.text : "?"));
-                }
+                    into.Add(kind + item.GetComponentInChildren<TextMeshProUGUI>(true)?.text);
             }
         }
 
@@ -124,32 +106,27 @@ namespace Host
             o.WriteLine("gold {0} | crystals {1} | level {2} | XP {3}/{4} | DPS {5} | tap {6} | DPS meter {7}",
                 g.GoldText.text, g.CrystalText.text, g.LevelText.text, xp ? xp.CurrentXp : 0, xp ? xp.XpOfLevel : 0,
                 g.WeaponsDpsText.text, g.TapDamageText.text, Scene.DpsMeter.DpsMeterText.text);
-            string boost = g.SpeedBoostDurationText.gameObject.activeInHierarchy ? g.SpeedBoostDurationText.text : "off";
-            string bossTimer = e.BossTimeBar.gameObject.activeInHierarchy ? e.BossTimerText.text : "-";
             o.WriteLine("enemy {0} | HP {1} | pack {2} | {3} | boss timer {4} | speed boost {5}",
-                e.EnemyNameText.text, e.EnemyHealthText.text, e.PackProgressText.text, e.CurBossLevelText.text, bossTimer, boost);
-            GameDataController gd = GameDataController.Instance;
-            if (gd && gd.persistentData != null)
-            {
-                o.WriteLine("merge:    " + Slots(gd, gd.persistentData.MergeSlots, gd.staticData.mergeSlots));
-                o.WriteLine("platform: " + Slots(gd, gd.persistentData.PlatformSlots, gd.staticData.platformSlots));
-            }
+                e.EnemyNameText.text, e.EnemyHealthText.text, e.PackProgressText.text, e.CurBossLevelText.text,
+                e.BossTimeBar.gameObject.activeInHierarchy ? e.BossTimerText.text : "-",
+                g.SpeedBoostDurationText.gameObject.activeInHierarchy ? g.SpeedBoostDurationText.text : "off");
+            PersistentData saved = Data.persistentData;
+            o.WriteLine("merge:    " + Slots(saved.MergeSlots, Data.staticData.mergeSlots));
+            o.WriteLine("platform: " + Slots(saved.PlatformSlots, Data.staticData.platformSlots));
             o.WriteLine("hud: " + Buttons(Scene.Hud.transform));
             GiftChestController chest = FindChest();
             if (chest)
-            {
-                o.WriteLine("gift chest flying at x {0:0.0} (missed at 24.9): tap chest", chest.transform.position.x);
-            }
+                o.WriteLine("gift chest flying by (tap chest)");
             foreach (Transform screen in OpenScreens())
             {
                 string title = screen.name.Replace("Screen", "");
                 if (screen.GetComponent<TutorialScreenController>())
                 {
                     GameObject target = TutorialScreenController.TargetObject;
-                    title += " (step " + gd.persistentData.persistentPlayerData.tutorialState +
+                    title += " (step " + saved.persistentPlayerData.tutorialState +
                              (target && target.activeInHierarchy ? ", target " + target.name : "") + ")";
                 }
-                o.WriteLine("screen {0}: {1}", title, Describe(screen));
+                o.WriteLine("screen " + title + ": " + Describe(screen));
             }
             Flush(o, "errors", errors);
             Flush(o, "floating", floating);
@@ -161,41 +138,22 @@ namespace Host
             return o.ToString();
         }
 
-        static string Slots(GameDataController gd, List<SlotInstance> slots, SlotData[] data)
+        // id: lvN (weapon level), crate, empty or locked (above the player's level).
+        static string Slots(List<SlotInstance> slots, SlotData[] data)
         {
-            List<string> parts = new List<string>();
-            for (int i = 0; i < slots.Count; i++)
-            {
-                SlotInstance slot = slots[i];
-                string what;
-                if (data[i].level > gd.persistentData.playerData.playerLevel)
-                {
-                    what = "locked";
-                }
-                else if (slot.IsEmpty())
-                {
-                    what = "empty";
-                }
-                else if (!gd.persistentData.WeaponsDict.TryGetValue(slot.weaponInstanceId, out WeaponInstance w))
-                {
-                    what = "?";
-                }
-                else
-                {
-                    what = w.isCrateOpened ? "lv" + gd.staticData.weapons[w.typeId].level : "crate";
-                }
-                parts.Add(slot.instanceId + ": " + what);
-            }
-            return string.Join(", ", parts);
+            PersistentData saved = Data.persistentData;
+            return string.Join(", ", slots.Select((slot, i) => slot.instanceId + ": " +
+                (data[i].level > saved.playerData.playerLevel ? "locked"
+                    : slot.IsEmpty() ? "empty"
+                    : !saved.WeaponsDict.TryGetValue(slot.weaponInstanceId, out WeaponInstance w) ? "?"
+                    : w.isCrateOpened ? "lv" + Data.staticData.weapons[w.typeId].level : "crate")));
         }
 
         static void Flush(StringWriter o, string label, List<string> items)
         {
             if (items.Count > 0)
-            {
                 o.WriteLine(label + ": " + string.Join(" | ", items));
-                items.Clear();
-            }
+            items.Clear();
         }
 
         // The open screens, topmost first.
@@ -205,84 +163,61 @@ namespace Host
             for (int i = ui.childCount - 1; i >= 0; i--)
             {
                 if (ui.GetChild(i).gameObject.activeSelf)
-                {
                     yield return ui.GetChild(i);
-                }
             }
         }
 
-        // Visible texts and buttons of a screen; instantiated items (store, rewards) one line each.
+        // Visible texts and controls; the instantiated items (store, rewards) one line each.
         string Describe(Transform screen)
         {
-            List<string> texts = new List<string>();
             List<string> items = new List<string>();
             int locked = 0;
             Walk(screen, t =>
             {
-                if (t != screen && IsItem(t))
-                {
-                    string buttons = Buttons(t);
-                    if (buttons.Length == 0 && t.GetComponent<WeaponStoreItemController>())
-                    {
-                        locked++;
-                    }
-                    else
-                    {
-                        items.Add("\n    " + Texts(t) + " " + buttons);
-                    }
-                    return false;
-                }
-                TextMeshProUGUI text = t.GetComponent<TextMeshProUGUI>();
-                if (text && !string.IsNullOrEmpty(text.text))
-                {
-                    texts.Add("\"" + text.text + "\"");
-                }
-                return true;
+                if (t == screen || !IsItem(t))
+                    return true;
+                string buttons = Buttons(t);
+                if (buttons.Length == 0 && t.GetComponent<WeaponStoreItemController>())
+                    locked++;
+                else
+                    items.Add("\n    " + Texts(t, " / ", false) + " " + buttons);
+                return false;
             });
-            return string.Join(" ", texts) + " " + Buttons(screen, true) + string.Concat(items) +
+            return Texts(screen, " ", true) + " " + Buttons(screen) + string.Concat(items) +
                    (locked > 0 ? "\n    (" + locked + " more items locked)" : "");
         }
 
-        static bool IsItem(Transform t)
-        {
-            return t.GetComponent<WeaponStoreItemController>() || t.GetComponent<CurrencyStoreItemController>() ||
-                   t.GetComponent<DailyRewardItemController>();
-        }
+        static bool IsItem(Transform t) => t.GetComponent<WeaponStoreItemController>() || t.GetComponent<CurrencyStoreItemController>() ||
+                                           t.GetComponent<DailyRewardItemController>();
 
-        static string Texts(Transform root)
+        static string Texts(Transform root, string separator, bool quoted)
         {
             List<string> texts = new List<string>();
             Walk(root, t =>
             {
                 TextMeshProUGUI text = t.GetComponent<TextMeshProUGUI>();
                 if (text && !string.IsNullOrEmpty(text.text))
-                {
-                    texts.Add(text.text);
-                }
-                return true;
+                    texts.Add(quoted ? "\"" + text.text + "\"" : text.text);
+                return t == root || !quoted || !IsItem(t);
             });
-            return string.Join(" / ", texts);
+            return string.Join(separator, texts);
         }
 
-        // Active buttons and controls: NAME, NAME#N when the name repeats, (off) when not interactable.
-        string Buttons(Transform root, bool skipItems = false)
+        // Active controls: [NAME], NAME#N when the name repeats, =value for sliders/dropdowns/toggles, (off) when not interactable.
+        string Buttons(Transform root)
         {
             List<string> names = new List<string>();
             Walk(root, t =>
             {
-                if (skipItems && t != root && IsItem(t))
-                {
+                if (t != root && IsItem(t) && !IsItem(root))
                     return false;
-                }
-                Selectable control = t.GetComponent<Selectable>();
-                if (control)
+                Selectable c = t.GetComponent<Selectable>();
+                if (c)
                 {
-                    List<GameObject> same = FindAll(t.name);
-                    int index = same.IndexOf(t.gameObject) + 1;
-                    string value = control is Slider slider ? "=" + slider.value.ToString(CultureInfo.InvariantCulture)
-                        : control is TMP_Dropdown dropdown ? "=" + dropdown.value
-                        : control is Toggle toggle ? (toggle.isOn ? "=on" : "=off") : "";
-                    names.Add("[" + t.name + (index > 1 ? "#" + index : "") + value + (control.interactable ? "" : " (off)") + "]");
+                    int index = FindAll(t.name).IndexOf(t.gameObject) + 1;
+                    string value = c is Slider s ? "=" + s.value.ToString(CultureInfo.InvariantCulture)
+                        : c is TMP_Dropdown d ? "=" + d.value : c is Toggle g ? (g.isOn ? "=on" : "=off") : "";
+                    names.Add("[" + t.name + (index > 1 ? "#" + index : "") + value + (c.interactable ? "" : " (off)") + "]");
                 }
                 return true;
             });
@@ -293,42 +228,28 @@ namespace Host
         static void Walk(Transform t, Func<Transform, bool> visit)
         {
             if (!t.gameObject.activeInHierarchy || !visit(t))
-            {
                 return;
-            }
             foreach (Transform child in t)
-            {
                 Walk(child, visit);
-            }
         }
 
-        // Active objects of that name: the open screens first (topmost first), then the rest of the canvas.
+        // Active objects of that name: in the open screens first (topmost first), then in the rest of the canvas.
         public List<GameObject> FindAll(string name)
         {
             List<GameObject> found = new List<GameObject>();
-            foreach (Transform screen in OpenScreens())
+            foreach (Transform root in OpenScreens().Append(Scene.Canvas))
             {
-                Walk(screen, t =>
+                Walk(root, t =>
                 {
-                    if (t.name == name)
-                    {
+                    if (t.name == name && !found.Contains(t.gameObject))
                         found.Add(t.gameObject);
-                    }
-                    return true;
+                    return t != Scene.Ui.transform;
                 });
             }
-            Walk(Scene.Canvas, t =>
-            {
-                if (t.name == name && !found.Contains(t.gameObject))
-                {
-                    found.Add(t.gameObject);
-                }
-                return t != Scene.Ui.transform;
-            });
             return found;
         }
 
-        // NAME, NAME#N or NAME N: the Nth active object of that name with a control, or null (printing why).
+        // NAME, NAME#N or NAME N: the control on the Nth active object of that name, or null (saying why).
         public T Find<T>(string name, string index = null) where T : Component
         {
             int hash = name.IndexOf('#');
@@ -339,113 +260,63 @@ namespace Host
             }
             int n = 1;
             if (index != null && (!int.TryParse(index, out n) || n < 1))
-            {
-                output.WriteLine("bad index: " + index);
-                return null;
-            }
+                return Fail<T>("bad index: " + index);
             List<GameObject> all = FindAll(name);
             T found = all.Count >= n ? all[n - 1].GetComponent<T>() : null;
-            if (!found)
-            {
-                output.WriteLine(all.Count >= n ? name + " is not a " + typeof(T).Name : "no active " + name + (n > 1 ? " #" + n : ""));
-                return null;
-            }
-            return found;
+            return found ? found : Fail<T>(all.Count >= n ? name + " is not a " + typeof(T).Name : "no active " + name + (n > 1 ? " #" + n : ""));
         }
 
-        // ---- input commands ----
-
-        void Click(string name, string index)
+        T Fail<T>(string message) where T : class
         {
-            Selectable control = Find<Selectable>(name, index);
-            if (!control)
-            {
-                return;
-            }
-            if (!control.interactable)
-            {
-                output.WriteLine(name + " is not interactable");
-                return;
-            }
-            if (control is Button button)
-            {
-                button.onClick.Invoke();
-            }
-            else if (control is Toggle toggle)
-            {
-                toggle.isOn = !toggle.isOn;
-            }
-            else
-            {
-                output.WriteLine(name + " is not a button or toggle (use set)");
-                return;
-            }
-            Frames(1);
+            output.WriteLine(message);
+            return null;
         }
 
-        void SetValue(string name, string value)
+        // ---- input ----
+
+        // click: a button's onClick, or a toggle's isOn flipped, as a tap on it does; set: a slider's or dropdown's value.
+        // Then one frame.
+        void Click(string name, string index, string value = null)
         {
-            Selectable control = Find<Selectable>(name);
+            Selectable control = Find<Selectable>(name, value == null ? index : null);
+            float number = 0f;
             if (!control)
-            {
                 return;
-            }
-            if (!float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float number))
-            {
+            if (value != null && !float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                 output.WriteLine("not a number: " + value);
-                return;
-            }
-            if (control is Slider slider)
-            {
+            else if (!control.interactable)
+                output.WriteLine(name + " is not interactable");
+            else if (value == null && control is Button button)
+                button.onClick.Invoke();
+            else if (value == null && control is Toggle toggle)
+                toggle.isOn = !toggle.isOn;
+            else if (value != null && control is Slider slider)
                 slider.value = number;
-            }
-            else if (control is TMP_Dropdown dropdown)
-            {
+            else if (value != null && control is TMP_Dropdown dropdown)
                 dropdown.value = (int)number;
-            }
             else
-            {
-                output.WriteLine(name + " is not a slider or dropdown");
-                return;
-            }
+                output.WriteLine(name + (value == null ? " is not a button or toggle (use set)" : " is not a slider or dropdown"));
             Frames(1);
         }
 
+        // Press on the weapon in slot FROM, move over several frames, hold over the target, release.
         void Drag(string from, string to)
         {
-            GameDataController gd = GameDataController.Instance;
-            SlotInstance source = Slot(from);
-            if (source == null)
-            {
+            SlotInstance source = Slot(from), target = to == "trash" ? null : Slot(to);
+            if (source == null || (target == null && to != "trash"))
                 return;
-            }
-            if (source.IsEmpty() || !gd.persistentData.WeaponsDict.TryGetValue(source.weaponInstanceId, out WeaponInstance weapon) ||
-                !weapon.model)
+            if (source.IsEmpty() || !Data.persistentData.WeaponsDict.TryGetValue(source.weaponInstanceId, out WeaponInstance weapon) || !weapon.model)
             {
                 output.WriteLine("no weapon in slot " + from + (source.IsEmpty() ? "" : " (a crate)"));
                 return;
             }
-            Vector2 start = OnScreen(weapon.model.transform.position);
-            Vector2 end;
-            if (to == "trash")
-            {
-                end = Scene.TrashButton.transform.position;
-            }
-            else
-            {
-                SlotInstance target = Slot(to);
-                if (target == null)
-                {
-                    return;
-                }
-                end = OnScreen(target.model.transform.position);
-            }
+            Vector2 start = OnScreen(weapon.model.transform.position + Vector3.up * 1.5f);
+            Vector2 end = target != null ? OnScreen(target.model.transform.position) : (Vector2)Scene.TrashButton.transform.position;
             Engine.PointerDown(start);
             Frames(1);
-            const int steps = 12;
-            for (int i = 1; i <= steps; i++)
+            for (int i = 1; i <= 12; i++)
             {
-                Engine.PointerMove(Vector2.Lerp(start, end, (float)i / steps));
+                Engine.PointerMove(Vector2.Lerp(start, end, i / 12f));
                 Frames(1);
             }
             Frames(2);
@@ -453,47 +324,30 @@ namespace Host
             Frames(1);
         }
 
+        // Nothing: the sky (a tap shot); chest: the gift chest; crate: the first crate; a slot id: its crate.
         void Tap(string target)
         {
-            Vector2 point;
-            if (target == null)
+            Component hit = null;
+            if (target == "chest")
+                hit = FindChest() ?? Fail<GiftChestController>("no gift chest in sight");
+            else if (target == "crate")
+                hit = Data.persistentData.MergeSlots.Select(m => m.model ? m.model.GetComponentInChildren<CrateController>() : null)
+                    .FirstOrDefault(c => c) ?? Fail<CrateController>("no crate");
+            else if (target != null)
             {
-                point = Scene.SkyPoint;
+                SlotInstance slot = Slot(target);
+                hit = slot == null ? null : slot.model.GetComponentInChildren<CrateController>() ?? Fail<CrateController>("no crate in slot " + target);
             }
-            else if (target == "chest")
-            {
-                GiftChestController chest = FindChest();
-                if (!chest)
-                {
-                    output.WriteLine("no gift chest in sight");
-                    return;
-                }
-                point = OnScreen(chest.transform.position);
-            }
-            else
-            {
-                // A slot id, or "crate" for the first crate in the merge area.
-                SlotInstance slot = target == "crate"
-                    ? GameDataController.Instance.persistentData.MergeSlots.FirstOrDefault(m => m.model && m.model.GetComponentInChildren<CrateController>())
-                    : Slot(target);
-                if (slot == null && target != "crate")
-                {
-                    return;
-                }
-                CrateController crate = slot != null ? slot.model.GetComponentInChildren<CrateController>() : null;
-                if (!crate)
-                {
-                    output.WriteLine("no crate " + (slot != null ? "in slot " : "") + target);
-                    return;
-                }
-                point = OnScreen(crate.transform.position + Vector3.up);
-            }
+            if (target != null && !hit)
+                return;
+            Vector2 point = hit ? OnScreen(hit.transform.position + Vector3.up) : Scene.SkyPoint;
             Engine.PointerDown(point);
             Frames(1);
             Engine.PointerUp(point);
             Frames(1);
         }
 
+        // Keys held together for one frame, e.g. key F, key Space+Keypad3.
         void Key(string names)
         {
             foreach (string name in names.Split('+'))
@@ -508,26 +362,16 @@ namespace Host
             Frames(1);
         }
 
-        static GiftChestController FindChest()
-        {
-            return Engine.Objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<GiftChestController>()).FirstOrDefault(c => c);
-        }
+        // The gift chest, while it is in sight (it leaves the screen a little before it counts as missed).
+        GiftChestController FindChest() => Engine.Objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<GiftChestController>())
+            .FirstOrDefault(c => c && OnScreen(c.transform.position).x < Screen.width);
 
         SlotInstance Slot(string id)
         {
-            GameDataController gd = GameDataController.Instance;
-            if (!int.TryParse(id, out int slotId) || !gd.persistentData.SlotsDict.TryGetValue(slotId, out SlotInstance slot) || !slot.model)
-            {
-                output.WriteLine("no slot " + id);
-                return null;
-            }
-            return slot;
+            bool found = int.TryParse(id, out int slotId) && Data.persistentData.SlotsDict.TryGetValue(slotId, out SlotInstance slot) && slot.model;
+            return found ? Data.persistentData.SlotsDict[slotId] : Fail<SlotInstance>("no slot " + id);
         }
 
-        Vector2 OnScreen(Vector3 world)
-        {
-            Vector3 p = Scene.Camera.WorldToScreenPoint(world);
-            return new Vector2(p.x, p.y);
-        }
+        Vector2 OnScreen(Vector3 world) => Scene.Camera.WorldToScreenPoint(world);
     }
 }

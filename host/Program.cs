@@ -11,42 +11,33 @@ namespace Host
         public static int Main(string[] args)
         {
             string local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string save = Path.Combine(string.IsNullOrEmpty(local) ? Path.GetTempPath() : local, "merge-game");
-            for (int i = 0; i < args.Length; i++)
+            string save = Path.Combine(local.Length > 0 ? local : Path.GetTempPath(), "merge-game");
+            if (args.Length == 2 && args[0] == "--save")
+                save = args[1];
+            else if (args.Length > 0)
             {
-                if (args[i] == "--save" && i + 1 < args.Length)
-                {
-                    save = args[++i];
-                }
-                else
-                {
-                    Console.Error.WriteLine("usage: host [--save DIR]");
-                    return 2;
-                }
+                Console.Error.WriteLine("usage: host [--save DIR]");
+                return 2;
             }
             Directory.CreateDirectory(save);
 
             Engine.Reset(save);
-            Scene scene = SceneBuilder.Build();
+            Commands commands = new Commands(Console.Out, SceneBuilder.Build());
             Engine.LoadScene();
-            Commands commands = new Commands(Console.Out, scene);
-            commands.Frames(3);
-
-            // When the commands come from a file or a pipe, echo them so the output reads as a session.
-            bool echo = Console.IsInputRedirected;
+            // One second, so the first screen (the tutorial comes after half a second) is up before the first command.
+            commands.Frames(60);
+            if (!Console.IsInputRedirected)
+                Console.WriteLine(Commands.Usage);
+            // Commands from a file or a pipe are echoed, so the output reads as a session.
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                if (echo && line.Trim().Length > 0)
-                {
-                    Console.Out.WriteLine("> " + line.Trim());
-                }
+                if (Console.IsInputRedirected && line.Trim().Length > 0)
+                    Console.WriteLine("> " + line.Trim());
                 if (!commands.Run(line))
-                {
                     return 0;
-                }
             }
-            // End of input: the app is closed, as its quit does.
+            // End of input closes the app as its quit does.
             commands.Run("quit");
             return 0;
         }

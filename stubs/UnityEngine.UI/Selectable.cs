@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.UI controls (engine stand-in, no renderer): Selectable (interactable), Button (onClick),
-// Toggle (isOn) and Slider (value), whose changes invoke onValueChanged.
+// Toggle (isOn, in a ToggleGroup) and Slider (value), whose changes invoke onValueChanged.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -32,23 +32,53 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged = new ToggleEvent();
         private bool on = true;
+        private ToggleGroup toggleGroup;
 
+        public ToggleGroup group
+        {
+            get => toggleGroup;
+            set
+            {
+                toggleGroup = value;
+                value.toggles.Add(this);
+            }
+        }
+
+        // In a group that allows no switch-off, a toggle is only turned off by another one turning on.
         public bool isOn
         {
             get => on;
             set
             {
-                if (on != value)
+                if (on == value || (!value && toggleGroup != null && !toggleGroup.allowSwitchOff))
                 {
-                    on = value;
-                    onValueChanged.Invoke(on);
+                    return;
                 }
+                on = value;
+                if (on && toggleGroup != null)
+                {
+                    foreach (var other in toggleGroup.toggles)
+                    {
+                        if (other != this && other.on)
+                        {
+                            other.on = false;
+                            other.onValueChanged.Invoke(false);
+                        }
+                    }
+                }
+                onValueChanged.Invoke(on);
             }
         }
 
         protected virtual void Start()
         {
         }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff;
+        internal readonly System.Collections.Generic.List<Toggle> toggles = new System.Collections.Generic.List<Toggle>();
     }
 
     public class Slider : Selectable
