@@ -1,0 +1,68 @@
+// Starts the game as host/ does (engine reset, scene built in code, scene load, a second of frames), in a
+// save folder of its own, and drives it with the host's typed commands.
+using System;
+using System.IO;
+using Host;
+using mobi.garnodor.data;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public sealed class GameSession : IDisposable
+    {
+        public readonly string SaveDir = Directory.CreateTempSubdirectory("merge-game-test").FullName;
+        readonly StringWriter output = new StringWriter();
+        int read;
+
+        public GameSession(bool tutorialDone = false)
+        {
+            Start();
+            if (tutorialDone)
+                Restart(d => d.persistentPlayerData.tutorialState = TutorialState.MainTutorialFinished);
+        }
+
+        public Commands Commands { get; private set; }
+        public Scene Scene => Commands.Scene;
+        public static GameDataController Game => GameDataController.Instance;
+        public static PersistentData Data => GameDataController.Instance.persistentData;
+
+        // Runs the command lines and returns what they printed.
+        public string Run(params string[] lines)
+        {
+            foreach (string line in lines)
+                Commands.Run(line);
+            string text = output.ToString();
+            string printed = text.Substring(read);
+            read = text.Length;
+            return printed;
+        }
+
+        public string Show() => Run("show");
+
+        // Quits as the app does, lets the case put the saved data where it needs it, and starts again.
+        public void Restart(Action<PersistentData> change = null)
+        {
+            Commands.Run("quit");
+            if (change != null)
+            {
+                change(Data);
+                Game.Save();
+            }
+            Start();
+        }
+
+        void Start()
+        {
+            Commands = new Commands(output, SceneBuilder.Start(SaveDir, 0));
+            Commands.Frames(60);
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset(Path.GetTempPath());
+            Directory.Delete(SaveDir, true);
+        }
+    }
+}
