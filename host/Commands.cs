@@ -113,7 +113,7 @@ namespace Host
             PersistentData saved = Data.persistentData;
             o.WriteLine("merge:    " + Slots(saved.MergeSlots, Data.staticData.mergeSlots));
             o.WriteLine("platform: " + Slots(saved.PlatformSlots, Data.staticData.platformSlots));
-            o.WriteLine("hud: " + Buttons(Scene.Hud.transform));
+            o.WriteLine("hud: " + Buttons(Scene.Hud.transform) + " | buy " + g.BuyWeaponNameText.text + " for " + g.BuyWeaponCostText.text);
             GiftChestController chest = FindChest();
             if (chest)
                 o.WriteLine("gift chest flying by (tap chest)");

@@ -20,6 +20,9 @@ namespace Host
                 return 2;
             }
             Directory.CreateDirectory(save);
+            // The analytics requests go to this machine: the analytics server's replacement, when it runs there.
+            if (Environment.GetEnvironmentVariable("URL_REWRITE") == null)
+                Environment.SetEnvironmentVariable("URL_REWRITE", "https://analytics.example=http://127.0.0.1:5080");
 
             Engine.Reset(save);
             Commands commands = new Commands(Console.Out, SceneBuilder.Build());

@@ -16,6 +16,13 @@ namespace Tests
         readonly StringWriter output = new StringWriter();
         int read;
 
+        static GameSession()
+        {
+            // The game's analytics requests go to a closed port on this machine unless a case points them elsewhere.
+            if (Environment.GetEnvironmentVariable("URL_REWRITE") == null)
+                Environment.SetEnvironmentVariable("URL_REWRITE", "https://analytics.example=http://127.0.0.1:9");
+        }
+
         public GameSession(bool tutorialDone = false)
         {
             Start();
