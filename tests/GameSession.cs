@@ -1,8 +1,11 @@
 // Starts the game as host/ does (engine reset, scene built in code, scene load, a second of frames), in a
 // save folder of its own, and drives it with the host's typed commands.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Host;
+using mobi.garnodor;
 using mobi.garnodor.data;
 using UnityEngine;
 
@@ -62,8 +65,24 @@ namespace Tests
 
         void Start()
         {
+            NewProcess();
             Commands = new Commands(output, SceneBuilder.Start(SaveDir, 0));
             Commands.Frames(60);
+        }
+
+        // Each start is a new process on the device: the game's static state begins again as it does there.
+        static void NewProcess()
+        {
+            Set(typeof(Garnodor.Analytics), "eventLog", new List<string>());
+            Set(typeof(Garnodor.Analytics), "userProperties", new Dictionary<string, object>());
+            Set(typeof(Garnodor.Analytics), "lastPush", 0f);
+            Set(typeof(InAppPurchases), "_storeController", null);
+            Set(typeof(InAppPurchases), "_storeExtensionProvider", null);
+        }
+
+        static void Set(Type type, string field, object value)
+        {
+            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
         }
 
         public void Dispose()
