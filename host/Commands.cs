@@ -113,7 +113,10 @@ namespace Host
             PersistentData saved = Data.persistentData;
             o.WriteLine("merge:    " + Slots(saved.MergeSlots, Data.staticData.mergeSlots));
             o.WriteLine("platform: " + Slots(saved.PlatformSlots, Data.staticData.platformSlots));
-            o.WriteLine("hud: " + Buttons(Scene.Hud.transform) + " | buy " + g.BuyWeaponNameText.text + " for " + g.BuyWeaponCostText.text);
+            Transform hud = Scene.Hud.transform;
+            o.WriteLine("hud: " + Buttons(hud) + " | buy " + g.BuyWeaponNameText.text + " for " + g.BuyWeaponCostText.text +
+                        " | spin " + Texts(hud.Find("DailySpinButton"), " ", false) +
+                        (hud.Find("WeaponStoreButton/Panel/StoreIcon/FreeBg").gameObject.activeInHierarchy ? " | store: free" : ""));
             GiftChestController chest = FindChest();
             if (chest)
                 o.WriteLine("gift chest flying by (tap chest)");
