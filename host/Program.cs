@@ -2,7 +2,6 @@
 // Usage: dotnet run --project host [-- --save DIR]
 using System;
 using System.IO;
-using UnityEngine;
 
 namespace Host
 {
@@ -24,9 +23,7 @@ namespace Host
             if (Environment.GetEnvironmentVariable("URL_REWRITE") == null)
                 Environment.SetEnvironmentVariable("URL_REWRITE", "https://analytics.example=http://127.0.0.1:5080");
 
-            Engine.Reset(save);
-            Commands commands = new Commands(Console.Out, SceneBuilder.Build());
-            Engine.LoadScene();
+            Commands commands = new Commands(Console.Out, SceneBuilder.Start(save));
             // One second, so the first screen (the tutorial comes after half a second) is up before the first command.
             commands.Frames(60);
             if (!Console.IsInputRedirected)

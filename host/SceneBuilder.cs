@@ -48,14 +48,12 @@ namespace Host
         static List<GameObject> roots;
         static SpriteAtlas art;
 
-        // Engine.Reset, Build, the scene load and a second of frames: the app as it starts, as Program does.
-        public static Scene Start(string saveDir, int frames = 60)
+        // Engine.Reset, Build and the scene load: the app as it starts.
+        public static Scene Start(string saveDir)
         {
             Engine.Reset(saveDir);
             Scene scene = Build();
             Engine.LoadScene();
-            for (int i = 0; i < frames; i++)
-                Engine.Frame();
             return scene;
         }
 

@@ -66,7 +66,7 @@ namespace Tests
         void Start()
         {
             NewProcess();
-            Commands = new Commands(output, SceneBuilder.Start(SaveDir, 0));
+            Commands = new Commands(output, SceneBuilder.Start(SaveDir));
             Commands.Frames(60);
         }
 
