@@ -209,6 +209,7 @@ namespace mobi.garnodor
             enemyPersistent.stuckAtBoss = true;
 
             enemyPersistent.enemySubLevel = 1;
+            UpdatePackProgressText();
 
             gd.Save();
 
@@ -221,6 +222,7 @@ namespace mobi.garnodor
             LeaveFightButton.gameObject.SetActive(true);
             // Jumping the sub-level to the pack size makes the next spawn a boss.
             enemyPersistent.enemySubLevel = enemyStatic.packCount;
+            UpdatePackProgressText();
             StartBossTimer();
             StartCoroutine(SpawnEnemyRoutine());
         }

@@ -287,6 +287,15 @@ namespace mobi.garnodor
                     weaponInstance.Value.instanceId);
         }
 
+        // The Unity instance id is only unique within a session: a saved weapon may hold it already.
+        private int NewInstanceId(GameObject model)
+        {
+            var instanceId = model.GetInstanceID();
+            while (gd.persistentData.WeaponsDict.ContainsKey(instanceId))
+                instanceId++;
+            return instanceId;
+        }
+
         public GameObject SpawnWeaponAt(WeaponInstance instance)
         {
             return SpawnWeaponAt(instance.slotId, instance.typeId, false, false, instance.instanceId);
@@ -294,7 +303,7 @@ namespace mobi.garnodor
 
         /// <summary>
         /// With newWeapon false, instanceId must be a key already in WeaponsDict. New weapons use
-        /// the Unity instance id, which is only unique within a session.
+        /// a key that WeaponsDict does not hold yet.
         /// </summary>
         public GameObject SpawnWeaponAt(int slotId, int typeId = 0, bool newWeapon = false,
             bool withCrate = false, int instanceId = -1)
@@ -310,7 +319,7 @@ namespace mobi.garnodor
             if (newWeapon)
                 weaponInstance = new WeaponInstance
                 {
-                    instanceId = weapon.GetInstanceID(),
+                    instanceId = NewInstanceId(weapon),
                     model = weapon,
                     isCrateOpened = !withCrate,
                     slotId = slotId,
@@ -411,7 +420,7 @@ namespace mobi.garnodor
 
             var crateInstance = new WeaponInstance
             {
-                instanceId = crate.GetInstanceID(),
+                instanceId = NewInstanceId(crate),
                 isCrateOpened = false,
                 slotId = slotIndex,
                 typeId = typeId
@@ -420,8 +429,6 @@ namespace mobi.garnodor
             crate.GetComponent<CrateController>().Instance = crateInstance;
             crate.GetComponent<CrateController>().IsUpgradedCrate = isUpgradedCrate;
 
-            // Uses an indexer, not Add, so an id that is already present is overwritten rather
-            // than throwing.
             gd.persistentData.WeaponsDict[crateInstance.instanceId] = crateInstance;
 
             gd.persistentData.SlotsDict[slotIndex].AssignToSlot(crateInstance.instanceId);

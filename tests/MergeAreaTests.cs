@@ -40,7 +40,7 @@ namespace Tests
             Assert.Contains("(step Welcome1)", game.Show());
             game.Run("click OkButton", "wait 1", "click OkButton", "wait 1", "click BuyWeaponButton", "wait 1", "click BuyWeaponButton", "wait 1");
             string screen = game.Show();
-            Assert.Contains("100: lv1, 101: lv1", screen);
+            Assert.Equal(2, Regex.Matches(screen, ": lv1").Count);
             Assert.Contains("step MergeWeapons1", screen);
             game.Run("click OkButton", "wait 1", "drag 100 101", "wait 3", "click CloseButton", "wait 1", "click OkButton", "wait 1");
             Assert.Contains("step Placement2", game.Show());
@@ -62,14 +62,26 @@ namespace Tests
         [Fact]
         public void BuyButtonChargesThePriceAndRaisesTheNext()
         {
-            using var game = Finished(d => d.playerData.playerGold = 400);
+            using var game = Finished(d =>
+            {
+                d.playerData.playerGold = 400;
+                Put(d, (100, 0));
+            });
+            // The saved weapon's key is the id the next new object takes, as a restart on the device can give (issue 11 #2).
+            WeaponInstance saved = GameSession.Data.WeaponsDict[-100];
+            GameSession.Data.WeaponsDict.Remove(-100);
+            saved.instanceId = new UnityEngine.Object().GetInstanceID() + 1;
+            GameSession.Data.WeaponsDict.Add(saved.instanceId, saved);
+            GameSession.Data.SlotsDict[100].AssignToSlot(saved.instanceId);
             Assert.Contains("[BuyWeaponButton]", game.Show()); // gold equal to the price is enough (issue 7 #4)
             game.Run("click BuyWeaponButton", "wait 1");
             string screen = game.Show();
             Assert.Contains("gold 0 |", screen); // the price is charged (issue 7 #3)
-            Assert.Contains(": lv1", screen);
+            Assert.Equal(2, Regex.Matches(screen, ": lv1").Count);
             Assert.Contains("[BuyWeaponButton (off)]", screen);
             Assert.Equal("440", game.Scene.GameController.BuyWeaponCostText.text);
+            game.Restart();
+            Assert.Equal(2, Regex.Matches(game.Show(), ": lv1").Count);
         }
 
         [Fact]

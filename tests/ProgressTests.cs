@@ -292,11 +292,11 @@ namespace Tests
             Assert.Contains("[CallBossButton]", screen);
             game.Run("click CallBossButton", "wait 1");
             screen = game.Show();
-            Assert.Matches(@"HP 2\.2K \| pack [^|]+ \| Wave 1 \| boss timer 29\.0", screen);
+            Assert.Contains("HP 2.2K | pack BOSS | Wave 1 | boss timer 29.0", screen);
             Assert.Contains("[LeaveFightButton]", screen);
             game.Run("wait 30");
             screen = game.Show();
-            Assert.Contains("HP 550 |", screen);
+            Assert.Contains("HP 550 | pack 1/10 |", screen);
             Assert.Contains("boss timer - |", screen);
             Assert.Contains("[CallBossButton]", screen);
             Assert.True(GameSession.Data.enemyData.stuckAtBoss);

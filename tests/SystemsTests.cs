@@ -51,11 +51,14 @@ namespace Tests
             double earned = GameSession.Game.tempData.offlineEarnings;
             Assert.True(earned > 0);
             Assert.Contains("screen Welcome: \"You were away for 3h 0m 0s\" \"+" + NumericalFormatter.Format(earned) + "\"", screen);
-            Assert.Contains("Your weapons cleared " + GameSession.Game.tempData.passedLevelCount + " waves, alone", screen);
+            Assert.Contains("Your weapons defeated " + GameSession.Game.tempData.passedLevelCount + " enemies, alone", screen);
             Assert.Contains("| Wave 3 |", screen);
             Assert.Equal(2000, Gold);
             game.Run("click CloseButton", "wait 1");
             Assert.Equal(2000 + earned, Gold);
+            // The pause for an ad is no absence: the boss fight called before it goes on.
+            game.Run("click CallBossButton", "wait 1", "click SpeedBoostButton", "wait 1", "click WatchAdButton", "click CloseButton", "wait 1");
+            Assert.Matches(@"pack BOSS \| Wave 3 \| boss timer 2[67]\.\d", game.Show());
             game.Run("pause", "resume", "wait 2");
             Assert.Equal(2000 + earned, Gold);
             Assert.DoesNotContain("screen Welcome", game.Show());
@@ -104,7 +107,10 @@ namespace Tests
                 MobileAds.Calls);
             game.Restart();
             Assert.True(musicMuted());
-            Assert.Contains("[SoundSlider=0] [MusicSlider=0]", game.Run("click SettingsButton", "wait 1", "show"));
+            screen = game.Run("click SettingsButton", "wait 1", "show");
+            Assert.Contains("[SoundSlider=0] [MusicSlider=0]", screen);
+            Assert.Contains("| Oleada 1 |", screen);
+            Assert.Contains("[LanguageDropdown=1]", screen);
         }
 
         [Fact]

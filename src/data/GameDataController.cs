@@ -35,6 +35,8 @@ namespace mobi.garnodor.data
             {
                 if (Instance.tempData.pausedByAd == false)
                     CalculateIdleStateChanges();
+                else
+                    Instance.tempData.offlineEarnings = 0;
                 Instance.tempData.pausedByAd = false;
                 EventManager.TriggerEvent(EventName.GameResume);
             }

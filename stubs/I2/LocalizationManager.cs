@@ -41,6 +41,7 @@ namespace I2.Loc
                     return;
                 }
                 currentLanguage = value;
+                PlayerPrefs.SetString("CurrentLanguage", value);
                 foreach (var localize in LiveLocalizes.ToArray())
                 {
                     if (localize != null)
@@ -134,7 +135,12 @@ namespace I2.Loc
             }
             languages = newLanguages;
             terms = newTerms;
-            currentLanguage = languages[0];
+            // The language chosen last is kept on the device; the first one until then.
+            currentLanguage = PlayerPrefs.GetString("CurrentLanguage", languages[0]);
+            if (!languages.Contains(currentLanguage))
+            {
+                currentLanguage = languages[0];
+            }
         }
 
         // RFC 4180 style: fields in double quotes may hold commas, line breaks and doubled quotes.
