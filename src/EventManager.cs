@@ -29,9 +29,7 @@ namespace mobi.garnodor
         }
 
         /// <summary>
-        /// Calls the listeners in the order they were added. A listener removed while the event
-        /// runs, by itself or by an earlier one, is not called; a listener whose object has been
-        /// destroyed is dropped.
+        /// Calls the listeners in the order they were added.
         /// </summary>
         public static void TriggerEvent(string eventName)
         {
@@ -39,18 +37,7 @@ namespace mobi.garnodor
                 return;
 
             foreach (var listener in list.ToArray())
-            {
-                if (!list.Contains(listener))
-                    continue;
-
-                if (listener.Target is UnityEngine.Object owner && !owner)
-                {
-                    list.Remove(listener);
-                    continue;
-                }
-
                 listener();
-            }
         }
     }
 }

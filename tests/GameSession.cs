@@ -1,6 +1,7 @@
 // Starts the game as host/ does (engine reset, scene built in code, scene load, a second of frames), in a
 // save folder of its own, and drives it with the host's typed commands.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -78,12 +79,12 @@ namespace Tests
             Set(typeof(Garnodor.Analytics), "lastPush", 0f);
             Set(typeof(InAppPurchases), "_storeController", null);
             Set(typeof(InAppPurchases), "_storeExtensionProvider", null);
+            ((IDictionary)Field(typeof(EventManager), "Listeners").GetValue(null)).Clear();
         }
 
-        static void Set(Type type, string field, object value)
-        {
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-        }
+        static FieldInfo Field(Type type, string field) => type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static);
+
+        static void Set(Type type, string field, object value) => Field(type, field).SetValue(null, value);
 
         public void Dispose()
         {

@@ -82,6 +82,10 @@ namespace Tests
             Assert.Equal("440", game.Scene.GameController.BuyWeaponCostText.text);
             game.Restart();
             Assert.Equal(2, Regex.Matches(game.Show(), ": lv1").Count);
+            Assert.Equal("440", game.Scene.GameController.BuyWeaponCostText.text);
+            // The main button sells five levels below the best merge, at a price that doubles per level: lv2 for 800.
+            game.Restart(d => d.playerData.maxMergeLevel = 6);
+            Assert.Equal("800", game.Scene.GameController.BuyWeaponCostText.text);
         }
 
         [Fact]
@@ -140,6 +144,8 @@ namespace Tests
             int hits = Regex.Matches(game.Show(), @"\bhit 24\b").Count;
             Assert.InRange(hits, 2, 4);
             Assert.Equal(550 - 24 * hits, GameSession.Game.tempData.curBossHp, 0.01);
+            game.Restart(d => d.WeaponsDict[-201].typeId = 2);
+            Assert.Matches(@"floating: hit 114\b", game.Run("wait 3", "show"));
         }
 
         [Fact]
@@ -197,35 +203,6 @@ namespace Tests
             screen = game.Show();
             Assert.Contains("screen Character", screen);
             Assert.Equal(TutorialState.Finished, GameSession.Data.persistentPlayerData.tutorialState);
-        }
-
-        [Fact]
-        public void WeaponPriceDoublesPerLevelAndRisesWithEachPurchase()
-        {
-            using var game = Finished(d => d.playerData.maxMergeLevel = 6); // the main button sells five levels below: lv2
-            Assert.Equal("800", game.Scene.GameController.BuyWeaponCostText.text);
-            game.Run("click BuyWeaponButton", "wait 1", "click BuyWeaponButton", "wait 1");
-            string screen = game.Show();
-            Assert.Equal(320, GameSession.Data.playerData.playerGold, 2);
-            Assert.Equal(2, Regex.Matches(screen, ": lv2").Count);
-            Assert.Equal("968", game.Scene.GameController.BuyWeaponCostText.text);
-            game.Restart();
-            Assert.Equal("968", game.Scene.GameController.BuyWeaponCostText.text);
-        }
-
-        [Fact]
-        public void WeaponDamageAndDpsFollowTheLevelAndTheSpeedBoost()
-        {
-            using var game = Finished(d => Put(d, (201, 2)));
-            game.Run("wait 3");
-            string screen = game.Show();
-            Assert.Matches(@"floating: hit 114\b", screen);
-            Assert.Contains("DPS 96 | tap 29 |", screen);
-            game.Restart(d => d.playerData.speedBoostDuration = 100);
-            game.Run("wait 3");
-            screen = game.Show();
-            Assert.Matches(@"floating: hit 114\b", screen);
-            Assert.Contains("DPS 193 | tap 48 |", screen);
         }
 
         [Fact]

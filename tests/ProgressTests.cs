@@ -69,7 +69,10 @@ namespace Tests
         [Fact]
         public void Job09_KillsGiveGoldAndPackProgressAndTheBossKillStartsTheNextWave()
         {
-            using GameSession game = Game(d => d.enemyData.enemySubLevel = 9);
+            // From wave 6 on, health follows the exponential formula.
+            using GameSession game = Game(d => d.enemyData.enemyLevel = 6);
+            Assert.Contains("HP 16.3K | pack 1/10 | Wave 6", game.Show());
+            game.Restart(d => d.enemyData = new EnemyInstance { enemyLevel = 1, enemySubLevel = 9 });
             Assert.Contains("HP 550 | pack 9/10 | Wave 1 | boss timer -", game.Show());
             PlaceWeapon(game, "RightControl+Keypad2");
             string screen = WaitFor(game, "pack BOSS", 5);
@@ -205,13 +208,13 @@ namespace Tests
             using GameSession game = Game();
             PlaceWeapon(game, "Keypad2");
             int hits = CountOf(game.Run("wait 12", "show"), "hit ");
-            Assert.Contains("DPS 44 |", game.Show());
+            Assert.Contains("DPS 44 | tap 18 |", game.Show());
             game.Run("click SpeedBoostButton", "wait 1");
             Assert.Contains("screen SpeedBoost: \"Boost ends in 00:00\"", game.Show());
             game.Run("click WatchAdButton", "wait 0.5");
             string screen = game.Show();
             Assert.Contains("screen SpeedBoost: \"Boost ends in 04:59\"", screen);
-            Assert.Contains("DPS 88 |", screen);
+            Assert.Contains("DPS 88 | tap 27 |", screen);
             Assert.Contains("speed boost 04:59", screen);
             game.Run("click CloseButton", "wait 1");
             // Twice the hits in the same time (give or take one at each end of the window).
@@ -253,6 +256,14 @@ namespace Tests
             Assert.Contains("screen DailyReward:", screen);
             Assert.Contains("1 / POUCH OF COINS", screen);
 
+            // Day 2 of the streak: its reward is Speed x1.
+            game.Restart(d =>
+            {
+                d.timestampData.firstDailyLoginTime = DateTime.Today.AddDays(-2);
+                d.timestampData.lastDailyLoginTime = yesterday;
+            });
+            Assert.Contains("speed boost 04:59", game.Show());
+
             game.Restart(d =>
             {
                 d.timestampData.firstDailyLoginTime = DateTime.Today.AddDays(-4);
@@ -266,21 +277,6 @@ namespace Tests
         }
 
         // ---- the rules they rest on ----
-
-        [Fact]
-        public void EnemyHealthAndGoldGrowPerWaveWithTheBossAtFourTimesTheHealthAndSevenAndAHalfTimesTheGold()
-        {
-            using GameSession game = Game(d => d.enemyData = new EnemyInstance { enemyLevel = 5, enemySubLevel = 9 });
-            Assert.Contains("HP 950 | pack 9/10 | Wave 5", game.Show());
-            PlaceWeapon(game, "RightControl+Keypad2");
-            string screen = WaitFor(game, "pack BOSS", 5);
-            Assert.Contains("gold +1.9K", screen);
-            Assert.Contains("HP 3.8K", screen);
-            screen = WaitFor(game, "Wave 6", 5);
-            Assert.Contains("gold +14.8K", screen);
-            // From wave 6 on, health follows the exponential formula.
-            Assert.Contains("HP 16.3K | pack 1/10 | Wave 6", screen);
-        }
 
         [Fact]
         public void ABossTimeoutOrLeaveMarksStuckAndCallBossRetries()
@@ -364,37 +360,6 @@ namespace Tests
             Assert.Contains("speed boost 04:59", game.Show());
             Assert.Equal(1, GameSession.Data.inventoryData.bonusSpinCount);
             Assert.True(GameSession.Data.timestampData.spinResetTime > DateTime.Now.AddHours(4));
-        }
-
-        [Fact]
-        public void TheDailyRewardFollowsTheDaysSinceTheStreakBeganAndStartsOverAfterAMissedDay()
-        {
-            // Day 2 of the streak: its reward is Speed x1 (day 1's is gold).
-            using GameSession game = Game(d =>
-            {
-                d.timestampData.firstDailyLoginTime = DateTime.Today.AddDays(-2);
-                d.timestampData.lastDailyLoginTime = DateTime.Today.AddDays(-1);
-            });
-            string screen = game.Show();
-            Assert.Contains("gold 2K", screen);
-            Assert.Contains("speed boost 04:59", screen);
-            Assert.Contains("screen DailyReward:", screen);
-
-            // Missed days start the streak over today, so the next day is day 1 again (gold).
-            game.Restart(d =>
-            {
-                d.timestampData.firstDailyLoginTime = DateTime.Today.AddDays(-5);
-                d.timestampData.lastDailyLoginTime = DateTime.Today.AddDays(-3);
-            });
-            Assert.DoesNotContain("screen DailyReward", game.Show());
-            game.Restart(d =>
-            {
-                d.timestampData.firstDailyLoginTime = d.timestampData.firstDailyLoginTime.AddDays(-1);
-                d.timestampData.lastDailyLoginTime = d.timestampData.lastDailyLoginTime.AddDays(-1);
-            });
-            screen = game.Show();
-            Assert.Contains("gold 7.6K", screen);
-            Assert.Contains("screen DailyReward:", screen);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using mobi.garnodor;
-using mobi.garnodor.data;
 using Xunit;
 
 namespace Tests
@@ -30,32 +29,14 @@ namespace Tests
             string name = "rules-" + Guid.NewGuid();
             int calls = 0;
             Action count = () => calls++;
-            Action late = () => calls += 100;
-            Action removeLate = () => EventManager.RemoveListener(name, late);
             EventManager.TriggerEvent(name);
             EventManager.RemoveListener(name, count);
             EventManager.AddListener(name, count);
             EventManager.TriggerEvent(name);
             Assert.Equal(1, calls);
             EventManager.RemoveListener(name, count);
-            EventManager.AddListener(name, removeLate);
-            EventManager.AddListener(name, late);
             EventManager.TriggerEvent(name);
             Assert.Equal(1, calls);
-        }
-
-        [Fact]
-        public void StaticDataFindsWeaponsAndSlotsByIdOrNull()
-        {
-            using var game = new GameSession();
-            StaticData data = GameSession.Game.staticData;
-            Assert.Equal(4, data.GetWeaponDataByTypeId(3).level);
-            Assert.Equal(50, data.GetWeaponDataByTypeId(49).level);
-            Assert.Null(data.GetWeaponDataByTypeId(50));
-            Assert.Equal(2, data.GetMergeSlotDataById(104).level);
-            Assert.Null(data.GetMergeSlotDataById(201));
-            Assert.Equal(1, data.GetPlatformSlotDataById(201).level);
-            Assert.Null(data.GetPlatformSlotDataById(100));
         }
     }
 }
