@@ -17,10 +17,9 @@ namespace Facebook.Unity
 
         public static bool IsInitialized { get; private set; }
 
-        public static void Init(Action onInitComplete = null, Action<bool> onHideUnity = null, string authResponse = null)
+        public static void Init()
         {
             IsInitialized = true;
-            onInitComplete?.Invoke();
         }
 
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)

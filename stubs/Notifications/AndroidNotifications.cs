@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Unity.Notifications.Android
 {
-    public enum Importance { None, Low, Default, High }
+    public enum Importance { High = 3 }
 
     public struct AndroidNotificationChannel
     {
@@ -26,15 +26,13 @@ namespace Unity.Notifications.Android
 
     public class AndroidNotificationIntentData
     {
-        public AndroidNotificationIntentData(int id, string channelId, AndroidNotification notification)
+        public AndroidNotificationIntentData(int id, AndroidNotification notification)
         {
             Id = id;
-            Channel = channelId;
             Notification = notification;
         }
 
         public int Id { get; private set; }
-        public string Channel { get; private set; }
         public AndroidNotification Notification { get; private set; }
     }
 
@@ -55,7 +53,7 @@ namespace Unity.Notifications.Android
             };
         }
 
-        // The scheduled notifications in the order they were sent (id, channel, notification).
+        // The scheduled notifications in the order they were sent (id, notification).
         public static IReadOnlyList<AndroidNotificationIntentData> ScheduledNotifications
         {
             get { return scheduled; }
@@ -75,18 +73,13 @@ namespace Unity.Notifications.Android
                 Debug.LogWarning("Notification " + lastId + " dropped: no channel " + channelId);
                 return lastId;
             }
-            scheduled.Add(new AndroidNotificationIntentData(lastId, channelId, notification));
+            scheduled.Add(new AndroidNotificationIntentData(lastId, notification));
             return lastId;
         }
 
         public static void CancelNotification(int id)
         {
             scheduled.RemoveAll(n => n.Id == id);
-        }
-
-        public static void CancelAllScheduledNotifications()
-        {
-            scheduled.Clear();
         }
 
         public static void CancelAllNotifications()

@@ -1,6 +1,6 @@
 // Stand-in for Unity's asset and rendering classes (engine stand-in, no renderer, no sound): AudioClip, AudioSource,
 // Sprite, Material, Shader, ParticleSystem, Renderer family, AnimationCurve/Keyframe, Canvas and CanvasGroup.
-// They are blank placeholders that keep the values set on them; AudioSource.Play records that its clip played.
+// They are blank placeholders that keep the values set on them (not Material's shader values); nothing plays.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -12,11 +12,9 @@ namespace UnityEngine
         {
         }
 
-        public float length { get; private set; }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
+            return new AudioClip { name = name };
         }
     }
 
@@ -28,14 +26,9 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
 
-        // Nothing sounds: Play only records that the clip played (isPlaying, and how many times Play was called).
-        public bool isPlaying { get; private set; }
-        public int playCount { get; private set; }
-
+        // Nothing sounds.
         public void Play()
         {
-            isPlaying = clip != null;
-            playCount++;
         }
     }
 
@@ -74,23 +67,19 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        private readonly Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
-
         public Material(Shader shader)
         {
-            this.shader = shader;
             name = shader != null ? shader.name : "";
         }
 
-        public Shader shader { get; set; }
+        // Nothing renders, so the shader values are not kept.
+        public void SetFloat(int nameID, float value)
+        {
+        }
 
-        public void SetFloat(int nameID, float value) => floats[nameID] = value;
-        public void SetVector(int nameID, Vector4 value) => vectors[nameID] = value;
-        public float GetFloat(int nameID) => floats.TryGetValue(nameID, out float v) ? v : 0f;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => vectors.TryGetValue(nameID, out Vector4 v) ? v : default;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
+        public void SetVector(int nameID, Vector4 value)
+        {
+        }
     }
 
     public sealed class ParticleSystem : Component
@@ -113,10 +102,6 @@ namespace UnityEngine
 
     public struct Keyframe
     {
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f)
-        {
-        }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time;
@@ -179,7 +164,6 @@ namespace UnityEngine
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
 }

@@ -26,19 +26,6 @@ namespace UnityEngine
             }
         }
 
-        // Vertical field of view in degrees.
-        public float fieldOfView
-        {
-            get { return verticalFieldOfView; }
-            set { verticalFieldOfView = value; }
-        }
-
-        public float nearClipPlane
-        {
-            get { return nearClip; }
-            set { nearClip = value; }
-        }
-
         private static float Aspect
         {
             get { return (float)Screen.width / Screen.height; }

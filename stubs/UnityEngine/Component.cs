@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Component, Behaviour and MonoBehaviour (engine stand-in, no renderer):
 // component lookups, enabled, coroutines and Invoke. Messages (Awake, Start, Update...) are found by the Engine by reflection.
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -22,16 +21,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return go.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return go.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return go.GetComponents<T>();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)

@@ -100,7 +100,6 @@ namespace UnityEngine
             {
                 releasePending = false;
                 Input.pointer = releasePosition;
-                Input.buttonUp = true;
                 Input.buttonHeld = false;
                 Send(mouseTarget, "OnMouseUp");
                 mouseTarget = null;
@@ -154,7 +153,7 @@ namespace UnityEngine
             coroutines.RemoveAll(co => co.done);
 
             Input.keys.Clear();
-            Input.buttonDown = Input.buttonUp = false;
+            Input.buttonDown = false;
             Object[] doomed = toDestroy.ToArray();
             toDestroy.Clear();
             foreach (Object o in doomed)

@@ -29,7 +29,6 @@ namespace UnityEngine
         internal static Vector2 pointer;
         internal static bool buttonHeld;
         internal static bool buttonDown;
-        internal static bool buttonUp;
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 
         public static bool multiTouchEnabled { get; set; }
@@ -42,16 +41,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button)
         {
             return button == 0 && buttonDown;
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return button == 0 && buttonHeld;
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return button == 0 && buttonUp;
         }
 
         public static bool GetKey(KeyCode key)
@@ -67,7 +56,7 @@ namespace UnityEngine
         internal static void Clear()
         {
             pointer = new Vector2(0f, 0f);
-            buttonHeld = buttonDown = buttonUp = false;
+            buttonHeld = buttonDown = false;
             keys.Clear();
             multiTouchEnabled = false;
         }

@@ -5,13 +5,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { Consumable }
 
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum InitializationFailureReason { }
 
-    public enum PurchaseFailureReason { ProductUnavailable, UserCancelled, PaymentDeclined }
+    public enum PurchaseFailureReason { ProductUnavailable, UserCancelled }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
 
     public interface IPurchasingModule
     {
@@ -41,23 +41,19 @@ namespace UnityEngine.Purchasing
 
     public interface IStoreController
     {
-        ProductCollection products { get; }
-        void InitiatePurchase(Product product);
         void InitiatePurchase(string productId);
     }
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        public ProductDefinition(string id, string storeSpecificId)
         {
             this.id = id;
             this.storeSpecificId = storeSpecificId;
-            this.type = type;
         }
 
         public string id { get; private set; }
         public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
     }
 
     public class Product
@@ -68,26 +64,6 @@ namespace UnityEngine.Purchasing
         }
 
         public ProductDefinition definition { get; private set; }
-    }
-
-    public class ProductCollection
-    {
-        private readonly Product[] products;
-
-        internal ProductCollection(Product[] products)
-        {
-            this.products = products;
-        }
-
-        public Product[] all
-        {
-            get { return (Product[])products.Clone(); }
-        }
-
-        public Product WithID(string id)
-        {
-            return Array.Find(products, p => p.definition.id == id);
-        }
     }
 
     public class PurchaseEventArgs
@@ -128,7 +104,7 @@ namespace UnityEngine.Purchasing
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
             Products.RemoveAll(p => p.id == id);
-            Products.Add(new ProductDefinition(id, id, type));
+            Products.Add(new ProductDefinition(id, id));
             return this;
         }
     }
@@ -144,29 +120,23 @@ namespace UnityEngine.Purchasing
         private class Store : IStoreController, IExtensionProvider, IAppleExtensions
         {
             private readonly IStoreListener listener;
+            private readonly Product[] products;
 
             public Store(IStoreListener listener, Product[] products)
             {
                 this.listener = listener;
-                this.products = new ProductCollection(products);
+                this.products = products;
             }
-
-            public ProductCollection products { get; private set; }
 
             public void InitiatePurchase(string productId)
             {
-                var product = products.WithID(productId);
+                var product = Array.Find(products, p => p.definition.id == productId);
                 if (product == null)
                 {
-                    listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, productId,
-                        ProductType.Consumable)), PurchaseFailureReason.ProductUnavailable);
+                    listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, productId)),
+                        PurchaseFailureReason.ProductUnavailable);
                     return;
                 }
-                InitiatePurchase(product);
-            }
-
-            public void InitiatePurchase(Product product)
-            {
                 if (!StandardPurchasingModule.Pays)
                 {
                     listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled);
