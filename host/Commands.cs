@@ -26,10 +26,6 @@ namespace Host
         readonly List<string> errors = new List<string>();
         readonly List<string> floating = new List<string>();
 
-        public Commands(TextWriter output) : this(output, Scene.Current)
-        {
-        }
-
         public Commands(TextWriter output, Scene scene)
         {
             this.output = output;

@@ -21,17 +21,12 @@ namespace Host
     // What the commands and the tests reach directly; everything else is found through these.
     public class Scene
     {
-        public static Scene Current;
-
         public Camera Camera;
         public RectTransform Canvas;
-        public GameObject Hud, Blocker, Prefabs;
+        public GameObject Hud;
         public GameController GameController;
-        public LevelGenerator LevelGenerator;
         public EnemyController Enemy;
-        public PlayerAnimationController Player;
         public UiController Ui;
-        public HandController Hand;
         public DpsMeterController DpsMeter;
         public Button TrashButton;
         public ScrollingTextContainer ErrorTexts, GoldTexts, PlayerHitTexts, WeaponHitTexts;
@@ -61,9 +56,8 @@ namespace Host
         {
             roots = new List<GameObject>();
             art = new SpriteAtlas();
-            Scene s = Scene.Current = new Scene();
-            s.Prefabs = Inactive(new GameObject("Prefabs"));
-            Transform prefabs = s.Prefabs.transform;
+            Scene s = new Scene();
+            Transform prefabs = Inactive(new GameObject("Prefabs")).transform;
 
             // Top-level objects in the order of scene.md §1.9 (creation order is Awake order; activated in this order).
             s.Camera = Root<Camera>("Main Camera");
@@ -71,7 +65,7 @@ namespace Host
             Root<AnalyticsWrapper>("AnalyticsWrapper");
             Root<GameDataController>("GameDataController");
             s.GameController = Root<GameController>("GameController");
-            s.LevelGenerator = s.GameController.gameObject.AddComponent<LevelGenerator>();
+            LevelGenerator levelGenerator = s.GameController.gameObject.AddComponent<LevelGenerator>();
             Root<PlayerLevelHelper>("PlayerLevelHelper");
             AudioController audio = Root<AudioController>("AudioController");
             RewardManager rewards = Root<RewardManager>("RewardManager");
@@ -80,7 +74,7 @@ namespace Host
             Root<InAppPurchases>("InAppPurchases");
             Root<NotificationController>("NotificationController");
             s.Enemy = Root<EnemyController>("Enemy");
-            s.Player = Root<PlayerAnimationController>("Player");
+            PlayerAnimationController player = Root<PlayerAnimationController>("Player");
             GameObject mergeFx = Root<Transform>("MergeFx").gameObject;
             RectTransform canvas = s.Canvas = Rect("Canvas", null, CX, CY, W, H);
             roots.Add(Inactive(canvas.gameObject));
@@ -100,14 +94,14 @@ namespace Host
             atlases.UiAtlas = new SpriteAtlas();
 
             s.GameController.gameObject.tag = "GameController";
-            BuildPrefabs(s.LevelGenerator, prefabs);
+            BuildPrefabs(levelGenerator, prefabs);
             BuildEnemy(s.Enemy);
-            s.Player.transform.position = new Vector3(0f, 0f, 11f);
+            player.transform.position = new Vector3(0f, 0f, 11f);
             AnimationClip shoot = new AnimationClip("PlayerShoot", 0.3f);
             shoot.AddEvent(new AnimationEvent { functionName = "Shoot", time = 0.1f });
-            s.Player.gameObject.AddComponent<Animator>().runtimeAnimatorController =
+            player.gameObject.AddComponent<Animator>().runtimeAnimatorController =
                 new RuntimeAnimatorController("Idle", ("PlayerShoot", "PlayerShoot", shoot));
-            s.Player.ProjectilePrefab = PlayerProjectile(prefabs);
+            player.ProjectilePrefab = PlayerProjectile(prefabs);
             mergeFx.tag = "MergeFx";
             Inactive(Obj("FX_Merge", mergeFx.transform)).AddComponent<ParticleSystem>();
 
@@ -119,14 +113,13 @@ namespace Host
             Image blocker = Img("Blocker", canvas, CX, CY, W, H, true);
             blocker.color = new Color(0f, 0f, 0f, 0f);
             blocker.material = new Material(Shader.Find("UI/TutorialMask"));
-            s.Blocker = Inactive(blocker.gameObject);
             RectTransform uiRoot = Rect("UiController", canvas, CX, CY, W, H);
             s.Ui = uiRoot.gameObject.AddComponent<UiController>();
-            s.Ui.Blocker = s.Blocker;
+            s.Ui.Blocker = Inactive(blocker.gameObject);
             BuildScreens(s, uiRoot, prefabs, rewards);
             RectTransform hand = Rect("HandController", canvas, 0f, 0f);
-            s.Hand = hand.gameObject.AddComponent<HandController>();
-            s.Hand.CanvasTransform = canvas;
+            HandController handController = hand.gameObject.AddComponent<HandController>();
+            handController.CanvasTransform = canvas;
             Inactive(Img("Hand", hand, 0f, 0f, 120f, 120f).gameObject);
             Img("TapAnim", hand, 0f, 0f, 120f, 120f).gameObject.AddComponent<Animator>().runtimeAnimatorController = Controller(("Tap", 0.3f));
             s.ErrorTexts = Floating("ErrorText", canvas, CX, 1300f, floatingText);
@@ -435,7 +428,7 @@ namespace Host
             done.CloseButton.interactable = false;
 
             TutorialScreenController tutorial = Screen<TutorialScreenController>(root, "TutorialScreen", false);
-            tutorial.Blocker = s.Blocker;
+            tutorial.Blocker = s.Ui.Blocker;
             tutorial.CanvasTransform = s.Canvas;
             RectTransform description = Rect("DescriptionContainer", tutorial.transform, CX, 1700f, 900f, 300f);
             Set(tutorial, "DescriptionContainer", description.gameObject);

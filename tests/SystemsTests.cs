@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Threading;
-using System.Threading.Tasks;
 using Garnodor;
 using GoogleMobileAds.Api;
 using mobi.garnodor;
@@ -168,7 +167,7 @@ namespace Tests
         [Fact]
         public void AnalyticsEventsCarryDefaultsAndGroupsAndAreKeptUntilSentInBatches()
         {
-            using var server = new AnalyticsServer();
+            using var server = new AnalyticsServer().Start();
             using var game = new GameSession(tutorialDone: true);
             game.Restart(d =>
             {
@@ -180,8 +179,7 @@ namespace Tests
             Assert.Contains("testKept", File.ReadAllText(Path.Combine(game.SaveDir, "gg_an_el")));
             AnalyticsWrapper.LogEvent("testQuit");
             game.Restart();
-            JsonArray batch = server.WaitFor(game, "testQuit");
-            JsonNode e = batch.Single(x => (string)x["type"] == "testKept");
+            JsonNode e = server.WaitFor(game, "testQuit").Single(x => (string)x["type"] == "testKept");
             Assert.Equal("test", (string)e["source"]);
             Assert.Equal("android", (string)e["os"]);
             Assert.Equal("com.examplestudio.idlearrows", (string)e["app_id"]);
@@ -327,16 +325,27 @@ namespace Tests
         [Fact]
         public void AnalyticsDropsReservedKeysAndResendsAFailedBatch()
         {
-            using var server = new AnalyticsServer { Failing = true };
+            using var server = new AnalyticsServer();
             using var game = new GameSession();
             AnalyticsWrapper.LogEvent("testRetry", new Dictionary<string, object>
             {
                 ["type"] = "x", ["sid"] = "x", ["os"] = "x", ["ab_mine"] = 7, ["flag"] = true, ["mine"] = 2
             });
-            server.WaitFor(game, "testRetry");
-            server.Failing = false;
-            JsonNode e = server.WaitFor(game, "testRetry", 2).Single(x => (string)x["type"] == "testRetry");
-            Assert.Equal(new[] { 500, 200 }, server.Answers("testRetry"));
+            // The first send finds nothing listening: the game logs the error and keeps the batch for the next send.
+            StringWriter log = new StringWriter();
+            TextWriter error = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                for (int i = 0; i < 240 && !log.ToString().Contains("API ERROR"); i++)
+                    game.Run("wait 0.25");
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            Assert.Contains("API ERROR", log.ToString());
+            JsonNode e = server.Start().WaitFor(game, "testRetry").Single(x => (string)x["type"] == "testRetry");
             Assert.NotEqual("x", (string)e["sid"]);
             Assert.Equal("android", (string)e["os"]);
             Assert.Null(e["ab_mine"]);
@@ -344,80 +353,55 @@ namespace Tests
             Assert.Equal(2, (double)e["mine"]);
         }
 
-        // The analytics server's replacement, in the test: POST /eventv5 with the form field "datas" (a JSON array of events);
-        // the game is pointed at it through URL_REWRITE. While Failing, it answers 500.
+        // The analytics server's replacement (stubs/AnalyticsServer) on a free port of this machine, where URL_REWRITE points the
+        // game's requests; it appends each event it receives to a file, a JSON line each. Start runs it.
         sealed class AnalyticsServer : IDisposable
         {
-            readonly HttpListener listener = new HttpListener();
-            readonly List<(int status, JsonArray events)> received = new List<(int, JsonArray)>();
             readonly string rewrite = Environment.GetEnvironmentVariable("URL_REWRITE");
-
-            public volatile bool Failing;
+            readonly string file = Path.Combine(Directory.CreateTempSubdirectory("analytics-test").FullName, "events");
+            readonly int port;
+            Process process;
 
             public AnalyticsServer()
             {
                 TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
-                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                listener.Start();
                 Environment.SetEnvironmentVariable("URL_REWRITE", "https://analytics.example=http://127.0.0.1:" + port);
-                Task.Run(Serve);
             }
 
-            void Serve()
+            public AnalyticsServer Start()
             {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = listener.GetContext();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    int status = Failing ? 500 : 200;
-                    lock (received)
-                        received.Add((status, (JsonArray)JsonNode.Parse(WebUtility.UrlDecode(body.Substring("datas=".Length)))));
-                    context.Response.StatusCode = status;
-                    context.Response.Close();
-                }
+                ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+                foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "AnalyticsServer.dll"), port.ToString(), file })
+                    start.ArgumentList.Add(arg);
+                process = Process.Start(start);
+                return this;
             }
 
-            static bool Has(JsonArray events, string type) => events.Any(e => (string)e["type"] == type);
-
-            public int[] Answers(string type)
-            {
-                lock (received)
-                    return received.Where(r => Has(r.events, type)).Select(r => r.status).ToArray();
-            }
-
-            // Runs the game until the server has had `count` batches holding an event of that type; returns the last.
-            public JsonArray WaitFor(GameSession game, string type, int count = 1)
+            // Runs the game until the server has received an event of that type; returns all the events it received.
+            public List<JsonNode> WaitFor(GameSession game, string type)
             {
                 Stopwatch clock = Stopwatch.StartNew();
                 while (clock.Elapsed < TimeSpan.FromSeconds(60))
                 {
-                    lock (received)
-                    {
-                        List<JsonArray> batches = received.Where(r => Has(r.events, type)).Select(r => r.events).ToList();
-                        if (batches.Count >= count)
-                            return batches[count - 1];
-                    }
+                    string text = File.Exists(file) ? File.ReadAllText(file) : "";
+                    List<JsonNode> events = text.EndsWith('\n') ? text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => JsonNode.Parse(l)).ToList() : null;
+                    if (events != null && events.Any(e => (string)e["type"] == type))
+                        return events;
                     game.Run("wait 0.25");
                     Thread.Sleep(1);
                 }
-                throw new TimeoutException("no batch with " + type);
+                throw new TimeoutException("no event " + type);
             }
 
             public void Dispose()
             {
                 Environment.SetEnvironmentVariable("URL_REWRITE", rewrite);
-                listener.Close();
+                process?.Kill();
+                process?.WaitForExit();
+                Directory.Delete(Path.GetDirectoryName(file), true);
             }
         }
     }

@@ -42,7 +42,7 @@ public static class Program
         {
             body = reader.ReadToEnd();
         }
-        string datas = ReadField(body, request.ContentType ?? "", "datas");
+        string datas = HttpUtility.ParseQueryString(body)["datas"];
         JsonArray events;
         try
         {
@@ -63,26 +63,5 @@ public static class Program
         }
         File.AppendAllText(file, lines.ToString());
         return 200;
-    }
-
-    // The field's value from a urlencoded or a multipart/form-data body; null when absent.
-    private static string ReadField(string body, string contentType, string name)
-    {
-        int b = contentType.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
-        if (b < 0)
-        {
-            return HttpUtility.ParseQueryString(body)[name];
-        }
-        string boundary = "--" + contentType.Substring(b + 9).Trim('"');
-        foreach (string part in body.Split(boundary))
-        {
-            int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-            if (split >= 0 && part.Substring(0, split).Contains("name=\"" + name + "\""))
-            {
-                string value = part.Substring(split + 4);
-                return value.EndsWith("\r\n") ? value.Substring(0, value.Length - 2) : value;
-            }
-        }
-        return null;
     }
 }
