@@ -137,7 +137,7 @@ namespace I2.Loc
             terms = newTerms;
             // The language chosen last is kept on the device; the first one until then.
             currentLanguage = PlayerPrefs.GetString("CurrentLanguage", languages[0]);
-            if (!languages.Contains(currentLanguage))
+            if (!HasLanguage(currentLanguage))
             {
                 currentLanguage = languages[0];
             }
