@@ -31,6 +31,7 @@ namespace mobi.garnodor
 					RewardText.text = ScriptLocalization.DailyRewardLuckySpin.ToUpper() + " x" + data.amount;
 					break;
 				case RewardType.Crystal:
+				case RewardType.Weapon:
 					break;
 				default:
 					throw new ArgumentOutOfRangeException();

@@ -112,6 +112,10 @@ namespace mobi.garnodor
                 CallBossButton.gameObject.SetActive(true);
                 LeaveFightButton.gameObject.SetActive(false);
             }
+            else
+            {
+                CallBossButton.gameObject.SetActive(false);
+            }
             CurBossLevelText.GetComponent<I2.Loc.LocalizationParamsManager>().SetParameterValue("Num",
                 gd.persistentData.enemyData.enemyLevel.ToString());
             UpdatePackProgressText();

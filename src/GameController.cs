@@ -323,13 +323,12 @@ namespace mobi.garnodor
             gd.persistentData.playerData.weaponsDamageMultiplier = 1f;
             var multipliers = gd.staticData.playerData.weaponsDamageMultiplierPerPrestige;
             var prestigeCount = gd.persistentData.persistentPlayerData.prestigeCount;
-            // The chosen multiplier is applied prestigeCount times, using the entry for the
-            // current prestige count (capped at the last entry). For example, with multipliers
-            // {1.5, 2} and a count of 3, the index is 1 and the result is 2³ = 8.
+            // Each prestige applies its own entry (capped at the last entry). For example, with
+            // multipliers {1.5, 2} and a count of 3, the result is 1.5 × 2 × 2 = 6.
             var multiplierIndex = Mathf.Min(prestigeCount - 1, multipliers.Length - 1);
             for (var i = 0; i < prestigeCount; i++)
             {
-                gd.persistentData.playerData.weaponsDamageMultiplier *= multipliers[multiplierIndex];
+                gd.persistentData.playerData.weaponsDamageMultiplier *= multipliers[Mathf.Min(i, multiplierIndex)];
             }
             gd.InitData();
             levelGenerator.InitCastle();

@@ -19,13 +19,14 @@ namespace mobi.garnodor
 
         private void OnMouseDown()
         {
-            if (Utils.IsTouchOverUi())
+            if (Utils.IsTouchOverUi() || moveRoutine == null)
             {
                 return;
             }
             // Stopping the drift keeps the chest from being destroyed as missed while the gift
-            // animation plays.
+            // animation plays; a later tap finds no drift and opens no second gift.
             StopCoroutine(moveRoutine);
+            moveRoutine = null;
             
             StartCoroutine(GiveGiftRoutine());
         }

@@ -33,6 +33,7 @@ namespace mobi.garnodor
             if ((DateTime.Now - firstTimeStamp).Days > 2000)
             {
                 firstTimeStamp = DateTime.Now.Date;
+                lastTimeStamp = DateTime.Now.Date;
             }
             else
                 //daily reward to claim
@@ -60,10 +61,10 @@ namespace mobi.garnodor
                 lastTimeStamp = DateTime.Now.Date;
             }
 
-            // These are written back without calling Save here; they are only stored when
-            // something else saves.
+            // Saved here too: a claim above saved before these were written back.
             gd.persistentData.timestampData.firstDailyLoginTime = firstTimeStamp;
             gd.persistentData.timestampData.lastDailyLoginTime = lastTimeStamp;
+            gd.Save();
         }
 
         private void GiveDailyReward(int days)

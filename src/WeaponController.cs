@@ -340,8 +340,9 @@ namespace mobi.garnodor
         private IEnumerator<WaitForEndOfFrame> MergeWeapons(SlotController curSlot,
             int weaponOnTargetSlot, int weaponTypeId, SlotController targetSlot)
         {
-            // Blocks other drops onto this slot until the end of the coroutine.
+            // Blocks other drops onto both slots until the end of the coroutine.
             targetSlot.IsMerging = true;
+            curSlot.IsMerging = true;
 
             fxMerge.SetActive(false);
 
@@ -460,6 +461,7 @@ namespace mobi.garnodor
             Destroy(targetTransform.gameObject);
             levelGenerator.GetComponent<GameController>().UpdateSpawnButton();
             targetSlot.IsMerging = false;
+            curSlot.IsMerging = false;
             Destroy(gameObject);
         }
 

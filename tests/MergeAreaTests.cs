@@ -96,9 +96,10 @@ namespace Tests
                 d.playerData.maxMergeLevel = 2;
                 Put(d, (100, 0), (101, 0), (102, 1), (103, 1));
             });
-            game.Run("drag 100 101", "wait 2");
+            // A weapon dropped on the merge's other slot while the merge plays goes back (issue 16 #10).
+            game.Run("drag 100 101", "drag 102 100", "wait 2");
             string screen = game.Show();
-            Assert.Contains("100: empty, 101: lv2", screen);
+            Assert.Contains("100: empty, 101: lv2, 102: lv2", screen);
             Assert.Contains("XP 10/100", screen); // merge XP (issue 7 #1): 10, new best 50, x1.2 a level above 1
             Assert.DoesNotContain("screen NewMerge", screen);
             game.Run("drag 102 103", "wait 3");

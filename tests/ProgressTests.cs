@@ -139,12 +139,17 @@ namespace Tests
         {
             using GameSession game = Game();
             WaitFor(game, "gift chest flying by", 121, 1f);
-            game.Run("tap chest", "wait 1");
+            // A second tap while the gift opens gives no second gift (issue 16 #3).
+            game.Run("tap chest", "tap chest", "wait 1");
             Assert.Contains("screen ClaimReward: \"14K Coins\" \"42.1K\" [CloseButton] [ClaimButton] [WatchAdButton]", game.Show());
+            // The plain claim shows no ad (issue 16 #8): the loaded one is still there while no other fills.
+            GoogleMobileAds.Api.RewardBasedVideoAd.Fill = false;
             game.Run("click ClaimButton", "wait 1");
             string screen = game.Show();
             Assert.Contains("gold 16K", screen);
             Assert.DoesNotContain("screen ClaimReward", screen);
+            Assert.True(GoogleMobileAds.Api.RewardBasedVideoAd.Instance.IsLoaded());
+            GoogleMobileAds.Api.RewardBasedVideoAd.Fill = true;
 
             WaitFor(game, "gift chest flying by", 121, 1f);
             game.Run("tap chest", "wait 1", "click WatchAdButton", "wait 1");
@@ -244,6 +249,18 @@ namespace Tests
             Assert.DoesNotContain("screen DailySpin", screen);
             Assert.Empty(game.Commands.FindAll("ReadyLabel"));
             Assert.Equal("Free spin in 23h 59m", HudText(game, "DurationText"));
+
+            // A bonus spin closed while its reward appears pays once, and the screen opens again on the wheel (issue 16 #19).
+            GameSession.Data.inventoryData.bonusSpinCount = 2;
+            game.Run("wait 0.1", "click DailySpinButton", "wait 1");
+            Seed(() => Random.Range(4, 6) > 0 && Random.value <= 0.2f);
+            game.Run("click SpinButton");
+            for (int i = 0; i < 300 && !screen.Contains("[ClaimButton]"); i++)
+                screen = game.Run("wait 0.05", "show");
+            game.Run("click CloseButton", "wait 1");
+            Assert.Contains("gold 7.6K", game.Show());
+            game.Run("click DailySpinButton", "wait 1");
+            Assert.Contains("[CloseButton] [SpinButton]", game.Show());
         }
 
         [Fact]
@@ -273,6 +290,18 @@ namespace Tests
             Assert.Contains("gold 7.6K", screen);
             Assert.DoesNotContain("screen DailyReward", screen);
             Assert.Equal(DateTime.Today, GameSession.Data.timestampData.firstDailyLoginTime);
+            Assert.Equal(DateTime.Today, GameSession.Data.timestampData.lastDailyLoginTime);
+
+            // The day after a streak ended past day 30, two logins start a new streak without a reward (issue 16 #4).
+            game.Restart(d =>
+            {
+                d.timestampData.firstDailyLoginTime = DateTime.Today.AddDays(-32).AddYears(-10);
+                d.timestampData.lastDailyLoginTime = yesterday;
+            });
+            game.Restart();
+            screen = game.Show();
+            Assert.Contains("gold 7.6K", screen);
+            Assert.DoesNotContain("screen DailyReward", screen);
             Assert.Equal(DateTime.Today, GameSession.Data.timestampData.lastDailyLoginTime);
         }
 

@@ -60,6 +60,8 @@ namespace Tests
             Assert.Matches(@"pack BOSS \| Wave 3 \| boss timer 2[67]\.\d", game.Show());
             game.Run("pause", "resume", "wait 2");
             Assert.Equal(2000 + earned, Gold);
+            // The absence counts as no active time (issue 16 #2).
+            Assert.InRange(GameSession.Data.analyticsData.lifetimeActiveDuration, 0, 60);
             Assert.DoesNotContain("screen Welcome", game.Show());
         }
 
@@ -71,8 +73,10 @@ namespace Tests
             {
                 d.playerData.playerLevel = 9;
                 d.playerData.playerGold = 50000;
+                d.enemyData.stuckAtBoss = true;
                 Place(d, 100, 3);
             });
+            Assert.Contains("[CallBossButton]", game.Show());
             string screen = game.Run("click CharacterButton", "wait 1", "show");
             Assert.Contains("\"Reach level 10 to prestige\"", screen);
             Assert.DoesNotContain("[PrestigeButton]", screen);
@@ -85,6 +89,7 @@ namespace Tests
             Assert.Contains("[CloseButton (off)]", screen);
             Assert.Contains("gold 2K | crystals 20 | level 1 |", screen);
             Assert.Contains("100: empty", screen);
+            Assert.DoesNotContain("[CallBossButton]", screen); // the new run is not stuck at a boss (issue 16 #12)
             Assert.Equal(1, GameSession.Data.persistentPlayerData.prestigeCount);
             Assert.Equal(1.5f, GameSession.Data.playerData.weaponsDamageMultiplier);
             screen = game.Run("wait 2", "click CloseButton", "wait 1", "click CharacterButton", "wait 1", "show");
@@ -275,17 +280,18 @@ namespace Tests
         }
 
         [Fact]
-        public void PrestigeMultiplierIsTheCountsEntryRaisedToTheCount()
+        public void PrestigeMultiplierTakesEachPrestigesOwnEntry()
         {
             using var game = new GameSession(tutorialDone: true);
             game.Restart(d => d.persistentPlayerData.prestigeCount = 1);
             Assert.Equal(1.5f, GameSession.Data.playerData.weaponsDamageMultiplier);
             Assert.Equal(60f, GameSession.Game.CalculatePrestigeBonusPercentage());
+            // The next prestige gives the +60% it announces (issue 16 #5).
             game.Scene.GameController.Prestige();
-            Assert.Equal(1.6f * 1.6f, GameSession.Data.playerData.weaponsDamageMultiplier, 4);
-            Assert.Equal(20 * 2.56, GameSession.Game.GetWeaponDamage(0) / GameSession.Game.staticData.weapons[0].rateOfFire, 3);
+            Assert.Equal(1.5f * 1.6f, GameSession.Data.playerData.weaponsDamageMultiplier, 4);
+            Assert.Equal(20 * 2.4, GameSession.Game.GetWeaponDamage(0) / GameSession.Game.staticData.weapons[0].rateOfFire, 3);
             game.Restart(d => d.persistentPlayerData.prestigeCount = 9);
-            Assert.Equal(512f, GameSession.Data.playerData.weaponsDamageMultiplier, 2);
+            Assert.Equal(1.5f * 1.6f * 1.7f * 1.8f * 1.9f * 16f, GameSession.Data.playerData.weaponsDamageMultiplier, 2);
             Assert.Equal(100f, GameSession.Game.CalculatePrestigeBonusPercentage());
         }
 
@@ -327,9 +333,12 @@ namespace Tests
         {
             using var server = new AnalyticsServer();
             using var game = new GameSession();
+            // A first run's empty files are closed again once read (issue 16 #9, #11): the log is kept on pause.
+            game.Run("pause", "resume");
+            Assert.Contains("session_start", File.ReadAllText(Path.Combine(game.SaveDir, "gg_an_el")));
             AnalyticsWrapper.LogEvent("testRetry", new Dictionary<string, object>
             {
-                ["type"] = "x", ["sid"] = "x", ["os"] = "x", ["ab_mine"] = 7, ["flag"] = true, ["mine"] = 2
+                ["type"] = "x", ["sid"] = "x", ["os"] = "x", ["ab_mine"] = 7, ["flag"] = true, ["mine"] = 2, ["none"] = null
             });
             // The first send finds nothing listening: the game logs the error and keeps the batch for the next send.
             StringWriter log = new StringWriter();
@@ -351,6 +360,7 @@ namespace Tests
             Assert.Null(e["ab_mine"]);
             Assert.Null(e["flag"]);
             Assert.Equal(2, (double)e["mine"]);
+            Assert.Null(e["none"]);
         }
 
         // The analytics server's replacement (stubs/AnalyticsServer) on a free port of this machine, where URL_REWRITE points the

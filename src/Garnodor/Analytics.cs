@@ -342,7 +342,7 @@ namespace Garnodor
             {
                 // OpenOrCreate means a first run finds an empty file. Deserializing it throws, the
                 // error is logged, and the empty dictionary stays in place.
-                System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/" + USER_PROPERTIES_FILE, System.IO.FileMode.OpenOrCreate);
+                using System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/" + USER_PROPERTIES_FILE, System.IO.FileMode.OpenOrCreate);
                 userProperties = (Dictionary<string, object>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new SafeTypeBinder() }.Deserialize(file);
                 file.Close();
             }
@@ -380,7 +380,7 @@ namespace Garnodor
         {
             try
             {
-                System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/" + EVENT_LOG_FILE, System.IO.FileMode.OpenOrCreate);
+                using System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/" + EVENT_LOG_FILE, System.IO.FileMode.OpenOrCreate);
                 // As in LoadUserProperties, a new empty or unreadable file throws here and leaves
                 // the event list empty.
                 eventLog = (List<string>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new SafeTypeBinder() }.Deserialize(file);
@@ -454,7 +454,7 @@ namespace Garnodor
         {
             try
             {
-                System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/" + USER_PROPERTIES_FILE, System.IO.FileMode.Create);
+                using System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/" + USER_PROPERTIES_FILE, System.IO.FileMode.Create);
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, userProperties);
                 file.Close();
             }
@@ -557,7 +557,7 @@ namespace Garnodor
                 }
                 else if (logLevel <= LogLevel.WARNING)
                 {
-                    Debug.LogWarning("Analytics property : " + entry.Key + " has invalid type of: " + entry.Value.GetType());
+                    Debug.LogWarning("Analytics property : " + entry.Key + " has invalid type of: " + entry.Value?.GetType());
                 }
             }
         }

@@ -38,6 +38,8 @@ namespace mobi.garnodor.data
                 else
                     Instance.tempData.offlineEarnings = 0;
                 Instance.tempData.pausedByAd = false;
+                // The active-time mark restarts here, after the idle time was read from it.
+                Instance.persistentData.playerData.lastActiveTime = DateTime.Now;
                 EventManager.TriggerEvent(EventName.GameResume);
             }
         }
@@ -142,7 +144,7 @@ namespace mobi.garnodor.data
             if (File.Exists(path))
             {
                 BinaryFormatter bf = new BinaryFormatter();
-                FileStream stream = File.Open(path, FileMode.Open);
+                using FileStream stream = File.Open(path, FileMode.Open);
                 Instance.persistentData = (PersistentData) bf.Deserialize(stream);
                 stream.Close();
             }
@@ -188,6 +190,7 @@ namespace mobi.garnodor.data
             {
                 bool isBossLevel = enemySubLevel == packCount;
                 killTime = Mathf.Max((float) (CalculateEnemyHealth(enemyLevel, enemySubLevel) / weaponDps), 1f);
+                var killedEnemyGold = CalculateEnemyGold(enemyLevel, enemySubLevel);
                 if (isBossLevel && killTime > timeToBeatBoss)
                 {
                     calculateFurtherBossFight = false;
@@ -209,7 +212,7 @@ namespace mobi.garnodor.data
                 remainingIdleDuration -= killTime;
                 if (remainingIdleDuration > 0)
                 {
-                    collectedGold += CalculateEnemyGold(enemyLevel, enemySubLevel);
+                    collectedGold += killedEnemyGold;
                 }
 
                 if (cumulativeGoldLimit < collectedGold)
@@ -221,7 +224,7 @@ namespace mobi.garnodor.data
             }
 
             totalIdleDuration -= remainingIdleDuration;
-            passedLevelCount += Mathf.FloorToInt((totalIdleDuration - remainingIdleDuration) / killTime);
+            passedLevelCount += Mathf.FloorToInt(remainingIdleDuration / killTime);
 
             Instance.tempData.offlineEarnings = collectedGold;
             if (collectedGold > 0)
@@ -260,6 +263,7 @@ namespace mobi.garnodor.data
             {
                 bool isBossLevel = enemySubLevel == packCount;
                 var killTime = (float) (CalculateEnemyHealth(enemyLevel, enemySubLevel) / weaponDps);
+                var killedEnemyGold = CalculateEnemyGold(enemyLevel, enemySubLevel);
                 if (isBossLevel && killTime > timeToBeatBoss)
                 {
                     calculateFurtherBossFight = false;
@@ -279,7 +283,7 @@ namespace mobi.garnodor.data
                 }
 
                 totalTime += killTime;
-                collectedGold += CalculateEnemyGold(enemyLevel, enemySubLevel);
+                collectedGold += killedEnemyGold;
             }
 
             return totalTime;
@@ -442,7 +446,7 @@ namespace mobi.garnodor.data
             var size = Mathf.Min(Instance.persistentData.persistentPlayerData.prestigeCount - 1, Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige.Length - 1);
             for (int i = 0; i < Instance.persistentData.persistentPlayerData.prestigeCount; i++)
             {
-                Instance.persistentData.playerData.weaponsDamageMultiplier *= Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige[size];
+                Instance.persistentData.playerData.weaponsDamageMultiplier *= Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige[Mathf.Min(i, size)];
             }
         }
 

@@ -55,13 +55,15 @@ namespace mobi.garnodor.screen
 
         /// <summary>
         /// Closing the screen mid-spin still grants the picked reward, so a spin that was already
-        /// paid for is never lost; the wheel then returns to its resting tilt.
+        /// paid for is never lost; the screen goes back to spin mode so it cannot be claimed again,
+        /// and the wheel returns to its resting tilt.
         /// </summary>
         private void OnDisable()
         {
             if (spinning)
             {
                 RewardManager.Instance.ClaimReward(reward, false);
+                SpinMode();
             }
 
             spinning = false;
@@ -245,13 +247,15 @@ namespace mobi.garnodor.screen
         {
             // Setting the title of the reward box to the different possible outcomes
             var text = "";
-            // Only Gold, Speed and LuckySpin have titles; any other reward type, Crystal included,
-            // throws here.
+            // Gold, Crystal, Speed and LuckySpin have titles; any other reward type throws here.
             switch (reward.typeId)
             {
                 case RewardType.Gold:
                     text = NumericalFormatter.Format(RewardManager.Instance.GetRewardAmount(reward.amount)) + " " +
                            ScriptLocalization.Coins;
+                    break;
+                case RewardType.Crystal:
+                    text = NumericalFormatter.Format(reward.amount);
                     break;
                 case RewardType.Speed:
                     text = ScriptLocalization.Speed;

@@ -121,15 +121,18 @@ namespace mobi.garnodor.screen
         {
             if (TargetObject)
             {
-                // The raycaster is removed before the Canvas, because a GraphicRaycaster depends
-                // on a Canvas.
+                // The raycaster is removed at once, before the Canvas, because a GraphicRaycaster
+                // depends on a Canvas.
                 if (TargetObject.GetComponent<GraphicRaycaster>())
-                    Destroy(TargetObject.GetComponent<GraphicRaycaster>());
+                    DestroyImmediate(TargetObject.GetComponent<GraphicRaycaster>());
                 if (TargetObject.GetComponent<Canvas>())
                     Destroy(TargetObject.GetComponent<Canvas>());
 
                 if (TargetObject.GetComponent<Button>())
+                {
                     TargetObject.GetComponent<Button>().onClick.RemoveListener(OnTutorialCompleted);
+                    TargetObject.GetComponent<Button>().onClick.RemoveListener(ClearTutorialComponentsOfTarget);
+                }
 
                 if (TargetObject.GetComponent<WeaponController>())
                     TargetObject.GetComponent<WeaponController>().IsTargetOfTutorial = false;
@@ -284,7 +287,8 @@ namespace mobi.garnodor.screen
 
                 SetMask(GetTargetViewportPosition(TargetObject), 0.1f, true);
                 // This step only cleans up on click, because OnTutorialCompleted does nothing in
-                // StoreButton; the store screen moves the tutorial on.
+                // StoreButton; the store screen moves the tutorial on. The cleanup also removes
+                // this listener.
                 TargetObject.GetComponent<Button>().onClick.AddListener(ClearTutorialComponentsOfTarget);
             }
             else if (curTutorialType == TutorialState.PurchaseFromStore)

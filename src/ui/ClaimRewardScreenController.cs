@@ -84,7 +84,6 @@ namespace mobi.garnodor.ui
         public void OnClaimRewardButtonClicked()
         {
             UiController.Instance.HideAllScreens();
-            OnWatchAdButtonClicked();
         }
 
         public void OnWatchAdButtonClicked()

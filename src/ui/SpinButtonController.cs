@@ -39,6 +39,8 @@ namespace mobi.garnodor.ui
             {
                 readyLabel.SetActive(true);
                 durationText.SetActive(false);
+                // Forgets the shown minute, so the countdown comes back as soon as it is due.
+                storedRemainingDurationInMinutes = -1;
             }
             else
             {

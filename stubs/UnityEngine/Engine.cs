@@ -360,7 +360,7 @@ namespace UnityEngine
             }
         }
 
-        static void DestroyNow(Object obj)
+        internal static void DestroyNow(Object obj)
         {
             if (obj.destroyed)
             {

@@ -77,6 +77,11 @@ namespace UnityEngine
             Engine.DestroyLater(obj);
         }
 
+        public static void DestroyImmediate(Object obj)
+        {
+            Engine.DestroyNow(obj);
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
         }
