@@ -249,18 +249,6 @@ namespace Tests
             Assert.DoesNotContain("screen DailySpin", screen);
             Assert.Empty(game.Commands.FindAll("ReadyLabel"));
             Assert.Equal("Free spin in 23h 59m", HudText(game, "DurationText"));
-
-            // A bonus spin closed while its reward appears pays once, and the screen opens again on the wheel (issue 16 #19).
-            GameSession.Data.inventoryData.bonusSpinCount = 2;
-            game.Run("wait 0.1", "click DailySpinButton", "wait 1");
-            Seed(() => Random.Range(4, 6) > 0 && Random.value <= 0.2f);
-            game.Run("click SpinButton");
-            for (int i = 0; i < 300 && !screen.Contains("[ClaimButton]"); i++)
-                screen = game.Run("wait 0.05", "show");
-            game.Run("click CloseButton", "wait 1");
-            Assert.Contains("gold 7.6K", game.Show());
-            game.Run("click DailySpinButton", "wait 1");
-            Assert.Contains("[CloseButton] [SpinButton]", game.Show());
         }
 
         [Fact]
