@@ -223,7 +223,6 @@ namespace mobi.garnodor.data
                 passedLevelCount++;
             }
 
-            totalIdleDuration -= remainingIdleDuration;
             passedLevelCount += Mathf.FloorToInt(remainingIdleDuration / killTime);
 
             Instance.tempData.offlineEarnings = collectedGold;
