@@ -277,7 +277,7 @@ namespace mobi.garnodor
 
             // Before the Placement1 step, the buy button always shows. After it, dragging a weapon
             // swaps the buy button for the delete button.
-            if ((int) gd.persistentData.persistentPlayerData.tutorialState < (int) TutorialState.Placement1)
+            if (gd.persistentData.persistentPlayerData.tutorialState < TutorialState.Placement1)
             {
                 BuyWeaponButton.gameObject.SetActive(true);
                 DeleteWeaponButton.gameObject.SetActive(false);

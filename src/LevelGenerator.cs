@@ -100,9 +100,8 @@ namespace mobi.garnodor
             var maxLevel = gd.persistentData.playerData.maxMergeLevel;
             // Crate level is the largest of maxLevel/2-2, 1 and maxLevel-13, minus one to make it
             // a zero-based type index. Example: maxLevel 10 gives max(3,1,-3)-1 = 2; maxLevel 30
-            // gives max(13,1,17)-1 = 16. maxLevel/2 is integer division, so the float cast changes
-            // nothing.
-            var level = Mathf.Max(Mathf.FloorToInt((float)(maxLevel / 2 - 2)), 1, maxLevel - 13) - 1;
+            // gives max(13,1,17)-1 = 16. maxLevel/2 is integer division.
+            var level = Mathf.Max(Mathf.FloorToInt(maxLevel / 2 - 2), 1, maxLevel - 13) - 1;
             SpawnWeapon(level, true, true, true);
 
             var gameController = GameObject.FindGameObjectWithTag("GameController")

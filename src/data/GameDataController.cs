@@ -235,7 +235,7 @@ namespace mobi.garnodor.data
 
             Debug.Log("Offline Earnings: " + collectedGold + " EnemyLevel: " + enemyLevel + " EnemySubLevel: " + enemySubLevel);
 
-            if (collectedGold > 0 && (int) Instance.persistentData.persistentPlayerData.tutorialState >= (int) TutorialState.Welcome3)
+            if (collectedGold > 0 && Instance.persistentData.persistentPlayerData.tutorialState >= TutorialState.Welcome3)
             {
                 Invoke("ShowWelcomeScreen", 1.0f);
             }

@@ -53,9 +53,9 @@ namespace mobi.garnodor.ui
                     var locParams = durationText.GetComponent<I2.Loc.LocalizationParamsManager>();
                     // Hours and Minutes are the components of the remaining time, e.g. 1 h 5 min
                     // 30 s shows 1 and 5; days are not shown.
-                    locParams.SetParameterValue("Hours", Mathf.FloorToInt((float) remainingDuration.Hours).ToString());
+                    locParams.SetParameterValue("Hours", Mathf.FloorToInt(remainingDuration.Hours).ToString());
                     locParams.SetParameterValue("Minutes",
-                        Mathf.FloorToInt((float) remainingDuration.Minutes).ToString());
+                        Mathf.FloorToInt(remainingDuration.Minutes).ToString());
                     readyLabel.gameObject.SetActive(false);
                     durationText.gameObject.SetActive(true);
                 }
