@@ -478,8 +478,7 @@ namespace mobi.garnodor
                 return;
             }
 
-            Vector3 objectPos = ray.GetPoint(distance);
-            transform.position = objectPos;
+            transform.position = ray.GetPoint(distance);
 
             // Only merge and platform slot layers count as drop targets.
             if (!Physics.Raycast(ray, out var hit, Mathf.Infinity,

@@ -134,12 +134,11 @@ namespace mobi.garnodor.ui
         private void UpdateCost()
         {
             var typeId = data.typeId;
-            var type = costType;
             var playerGold = gd.persistentData.playerData.playerGold;
             var crystal = gd.persistentData.inventoryData.playerCrystal;
             var goldCost = gd.GetWeaponInstanceCost(typeId);
             var crystalCost = gd.GetWeaponCrystalCost(typeId);
-            switch (type)
+            switch (costType)
             {
                 case StoreCostType.Gold:
                 case StoreCostType.AdTurnedGold:

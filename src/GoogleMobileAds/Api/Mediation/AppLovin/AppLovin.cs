@@ -11,8 +11,7 @@ namespace GoogleMobileAds.Api.Mediation.AppLovin
     {
         private static IAppLovinClient GetAppLovinClient()
         {
-            var appLovinClient = AppLovinClientFactory.AppLovinInstance();
-            return appLovinClient;
+            return AppLovinClientFactory.AppLovinInstance();
         }
 
         /// <summary>

@@ -10,8 +10,7 @@ namespace GoogleMobileAds.Api.Mediation.UnityAds
     {
         private static IUnityAdsClient GetUnityAdsClient()
         {
-            var unityAdsClient = UnityAdsClientFactory.UnityAdsInstance();
-            return unityAdsClient;
+            return UnityAdsClientFactory.UnityAdsInstance();
         }
 
         /// <summary>
