@@ -386,29 +386,29 @@ namespace mobi.garnodor.data
         {
             var staticDataEnemyData = Instance.staticData.enemyData;
             float bossCoef = subLevel == staticDataEnemyData.packCount ? staticDataEnemyData.bossCoef : 1f;
-            double a;
+            double health;
             if (level < 6)
             {
-                a = (450 + 100 * level) * bossCoef;
+                health = (450 + 100 * level) * bossCoef;
             }
             else
             {
-                a = (500000f * Mathf.Pow(1.083f, level - 1) + 0.3f * Mathf.Pow(level, 3f) - 499000f) / 15 * bossCoef;    
+                health = (500000f * Mathf.Pow(1.083f, level - 1) + 0.3f * Mathf.Pow(level, 3f) - 499000f) / 15 * bossCoef;    
             }
             
-            return a;
+            return health;
         }
 
         public double CalculateEnemyGold(int level, int subLevel)
         {
-            bool parameter = Garnodor.Analytics.GetGroupForABTest("rewardFormula") != 0;
+            bool hasRewardFormula = Garnodor.Analytics.GetGroupForABTest("rewardFormula") != 0;
 
             var staticDataEnemyData = Instance.staticData.enemyData;
             bool isBossLevel = subLevel == staticDataEnemyData.packCount;
 
-            var defaultCoef = parameter ? 1300f : 1500f;
+            var defaultCoef = hasRewardFormula ? 1300f : 1500f;
             var coef = defaultCoef * Mathf.Pow(1.072f, level - 1);
-            return isBossLevel ? (parameter ? 13.8f : 7.5f) * coef : (parameter ? 0.3f : 1f) * coef;
+            return isBossLevel ? (hasRewardFormula ? 13.8f : 7.5f) * coef : (hasRewardFormula ? 0.3f : 1f) * coef;
         }
 
         public void AddGoldWithMultiplier(int multiplier)
@@ -442,17 +442,17 @@ namespace mobi.garnodor.data
         public void CalculateWeaponDamageMultiplierForPrestige()
         {
             Instance.persistentData.playerData.weaponsDamageMultiplier = 1;
-            var size = Mathf.Min(Instance.persistentData.persistentPlayerData.prestigeCount - 1, Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige.Length - 1);
+            var multiplierIndex = Mathf.Min(Instance.persistentData.persistentPlayerData.prestigeCount - 1, Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige.Length - 1);
             for (int i = 0; i < Instance.persistentData.persistentPlayerData.prestigeCount; i++)
             {
-                Instance.persistentData.playerData.weaponsDamageMultiplier *= Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige[Mathf.Min(i, size)];
+                Instance.persistentData.playerData.weaponsDamageMultiplier *= Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige[Mathf.Min(i, multiplierIndex)];
             }
         }
 
         public float CalculatePrestigeBonusPercentage()
         {
-            var size = Mathf.Min(Instance.persistentData.persistentPlayerData.prestigeCount, Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige.Length - 1);
-            return Mathf.Round((Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige[size] - 1f) * 100);
+            var multiplierIndex = Mathf.Min(Instance.persistentData.persistentPlayerData.prestigeCount, Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige.Length - 1);
+            return Mathf.Round((Instance.staticData.playerData.weaponsDamageMultiplierPerPrestige[multiplierIndex] - 1f) * 100);
         }
     }
 }
