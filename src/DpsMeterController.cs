@@ -41,9 +41,9 @@ namespace mobi.garnodor
 			if (timeLeft <= 0.0f)
 			{
 
-				double fps = accumDps / Interval;
-				fps += gd.GetTotalWeaponDps();
-				DpsMeterText.text = NumericalFormatter.Format(fps);
+				double dps = accumDps / Interval;
+				dps += gd.GetTotalWeaponDps();
+				DpsMeterText.text = NumericalFormatter.Format(dps);
 
 				timeLeft = Interval;
 				accumDps = 0.0f;

@@ -21,7 +21,7 @@ namespace mobi.garnodor.screen
         private GameDataController gd;
         public GameObject GiftSlicePrefab;
         private int itemNumber;
-        private float randomTime;
+        private float fullSpinCount;
         private RewardData reward;
 
         public TextMeshProUGUI RewardText;
@@ -150,7 +150,7 @@ namespace mobi.garnodor.screen
             if (!spinning)
             {
                 // Pick the amount of spins around the wheel
-                randomTime = UnityEngine.Random.Range(4, 6);
+                fullSpinCount = UnityEngine.Random.Range(4, 6);
 
                 // Calculate the prize item given the weights
                 itemNumber = Utils.WeightedRandom(rewardWeightTable);
@@ -160,13 +160,13 @@ namespace mobi.garnodor.screen
 
                 // Calculate the max angle.
                 // Full spins + angle correction to account for the 22.5 degree starting offset + small random spin within item slice
-                var maxAngle = 360f * randomTime + (7 - itemNumber + 1) * anglePerItem + randomOffset;
+                var maxAngle = 360f * fullSpinCount + (7 - itemNumber + 1) * anglePerItem + randomOffset;
 
                 // Tag the reward for the next screen based on the item number
                 reward = gd.staticData.spinRewards[itemNumber];
 
                 // Pass variables to the coroutine
-                StartCoroutine(SpinTheWheel(2f * randomTime, maxAngle));
+                StartCoroutine(SpinTheWheel(2f * fullSpinCount, maxAngle));
             }
         }
 

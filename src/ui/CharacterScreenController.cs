@@ -84,11 +84,11 @@ namespace mobi.garnodor.ui
             indRect.anchoredPosition = new Vector2(percentage * ((RectTransform)PlayerXpFill.transform).sizeDelta.x, indRect.anchoredPosition.y);
 
             // A multiplier of 1.25 shows as a 25% bonus.
-            float damageStrenght = Mathf.Round((gd.persistentData.playerData.weaponsDamageMultiplier - 1) * 100);
+            float damageStrength = Mathf.Round((gd.persistentData.playerData.weaponsDamageMultiplier - 1) * 100);
             LifetimeMaxWaveText.text = gd.persistentData.persistentPlayerData.lifetimeMaxWave.ToString();
             LifetimeMaxWeaponLevelText.text = gd.persistentData.persistentPlayerData.lifetimeMaxWeaponLevel.ToString();
             PrestigeCountText.text = gd.persistentData.persistentPlayerData.prestigeCount.ToString();
-            CurrentDamageBonusText.text = damageStrenght + "%";
+            CurrentDamageBonusText.text = damageStrength + "%";
         }
     }
 }

@@ -27,17 +27,17 @@ namespace mobi.garnodor.ui
         {
             gd = GameDataController.Instance;
 
-            var maxWeaponTypeId = gd.persistentData.playerData.maxMergeLevel;
+            var maxWeaponLevel = gd.persistentData.playerData.maxMergeLevel;
             // The two merged icons are the level below the new maximum.
-            var secondMaxWeaponTypeId = maxWeaponTypeId - 1;
+            var secondMaxWeaponLevel = maxWeaponLevel - 1;
             Effect.SetActive(false);
             NameText.gameObject.SetActive(false);
             DpsText.gameObject.SetActive(false);
             MergedVisual1.GetComponent<Image>().sprite =
-                AtlasRepository.Instance.WeaponsAtlas.GetSprite($"WeaponIcon{secondMaxWeaponTypeId}");
+                AtlasRepository.Instance.WeaponsAtlas.GetSprite($"WeaponIcon{secondMaxWeaponLevel}");
             MergedVisual1.gameObject.SetActive(true);
             MergedVisual2.GetComponent<Image>().sprite =
-                AtlasRepository.Instance.WeaponsAtlas.GetSprite($"WeaponIcon{secondMaxWeaponTypeId}");
+                AtlasRepository.Instance.WeaponsAtlas.GetSprite($"WeaponIcon{secondMaxWeaponLevel}");
             MergedVisual2.gameObject.SetActive(true);
 
             // Both icons start 200 units either side of centre each time the screen opens.
@@ -88,13 +88,13 @@ namespace mobi.garnodor.ui
                 yield return null;
             }
 
-            var maxWeaponTypeId = gd.persistentData.playerData.maxMergeLevel;
+            var maxWeaponLevel = gd.persistentData.playerData.maxMergeLevel;
             MergedVisual1.GetComponent<Image>().sprite =
-                AtlasRepository.Instance.WeaponsAtlas.GetSprite($"WeaponIcon{maxWeaponTypeId}");
+                AtlasRepository.Instance.WeaponsAtlas.GetSprite($"WeaponIcon{maxWeaponLevel}");
 
             MergedVisual2.gameObject.SetActive(false);
             // Weapon data is looked up by maxMergeLevel - 1 while the icon uses maxMergeLevel.
-            var weaponData = gd.staticData.GetWeaponDataByTypeId(maxWeaponTypeId - 1);
+            var weaponData = gd.staticData.GetWeaponDataByTypeId(maxWeaponLevel - 1);
             NameText.text = weaponData.name;
             // An active speed boost halves the fire interval, e.g. damage 100 at rate 0.5 shows
             // DPS 400 instead of 200.

@@ -28,12 +28,12 @@ namespace mobi.garnodor.ui
 
         private void Update()
         {
-            var timer = data.GameDataController.Instance.persistentData.timestampData.spinResetTime;
+            var spinResetTime = data.GameDataController.Instance.persistentData.timestampData.spinResetTime;
             var spinCount = gd.persistentData.inventoryData.bonusSpinCount;
             // Bonus spins override the timer.
-            button.interactable = spinCount > 0 || timer < DateTime.Now;
+            button.interactable = spinCount > 0 || spinResetTime < DateTime.Now;
 
-            var remainingDuration = timer - DateTime.Now;
+            var remainingDuration = spinResetTime - DateTime.Now;
             var durationInMinutes = Mathf.Floor((float) remainingDuration.TotalMinutes);
             if (remainingDuration.TotalSeconds < 0 || spinCount > 0)
             {
