@@ -243,13 +243,13 @@ namespace mobi.garnodor.screen
 
                 var target = GameDataController.Instance.persistentData.MergeSlots[1].model;
                 var firstWeaponViewportPos = GetTargetViewportPosition(TargetObject);
-                var firstWeaponScreenPos = GetTargetViewportPosition(target);
+                var targetSlotViewportPos = GetTargetViewportPosition(target);
                 // Both positions are viewport values, so the midpoint is the average; the radius
                 // comes from their distance on the canvas.
-                SetMask((firstWeaponViewportPos + firstWeaponScreenPos) / 2, Utils.CalculateViewportDistance(firstWeaponViewportPos, firstWeaponScreenPos, width, height));
+                SetMask((firstWeaponViewportPos + targetSlotViewportPos) / 2, Utils.CalculateViewportDistance(firstWeaponViewportPos, targetSlotViewportPos, width, height));
 
                 // A viewport offset, turned into canvas units in MoveHandRoutine.
-                dragMovementValue = firstWeaponScreenPos - firstWeaponViewportPos;
+                dragMovementValue = targetSlotViewportPos - firstWeaponViewportPos;
             }
             else if (curTutorialType == TutorialState.Placement1)
             {
@@ -264,11 +264,11 @@ namespace mobi.garnodor.screen
                 Hand2.SetActive(true);
 
                 var firstWeaponViewportPos = GetTargetViewportPosition(TargetObject);
-                var targetWeaponViewportPos = GetTargetViewportPosition(GameDataController.Instance.persistentData.PlatformSlots[1].model);
+                var targetSlotViewportPos = GetTargetViewportPosition(GameDataController.Instance.persistentData.PlatformSlots[1].model);
 
-                SetMask((firstWeaponViewportPos + targetWeaponViewportPos) / 2, Utils.CalculateViewportDistance(firstWeaponViewportPos, targetWeaponViewportPos, width, height));
+                SetMask((firstWeaponViewportPos + targetSlotViewportPos) / 2, Utils.CalculateViewportDistance(firstWeaponViewportPos, targetSlotViewportPos, width, height));
 
-                dragMovementValue = targetWeaponViewportPos - firstWeaponViewportPos;
+                dragMovementValue = targetSlotViewportPos - firstWeaponViewportPos;
             }
             else if (curTutorialType == TutorialState.CrateSpawn)
             {
@@ -438,9 +438,9 @@ namespace mobi.garnodor.screen
         /// </summary>
         private Vector3 GetTargetScreenPosition(GameObject target)
         {
-            var screenPos = GetTargetViewportPosition(target);
-            return new Vector2(CanvasTransform.rect.width * screenPos.x,
-                CanvasTransform.rect.height * screenPos.y);
+            var viewportPos = GetTargetViewportPosition(target);
+            return new Vector2(CanvasTransform.rect.width * viewportPos.x,
+                CanvasTransform.rect.height * viewportPos.y);
         }
 
         private Vector3 GetViewportToScreenPosition(Vector2 viewportPos)

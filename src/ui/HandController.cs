@@ -30,7 +30,7 @@ namespace mobi.garnodor.ui
         /// </summary>
         public void ShowHand(GameObject target, Vector2 initialHandPosOffset, float interval = 0.2f)
         {
-            var targetPos = GetTargetViewportPosition(target);
+            var targetPos = GetTargetScreenPosition(target);
             ShowHand(initialHandPosOffset, targetPos, interval);
         }
 
@@ -81,12 +81,12 @@ namespace mobi.garnodor.ui
             }
         }
 
-        public Vector2 GetTargetViewportPosition(GameObject target)
+        public Vector2 GetTargetScreenPosition(GameObject target)
         {
-            var screenPos = Camera.main.WorldToViewportPoint(target.transform.position);
+            var viewportPos = Camera.main.WorldToViewportPoint(target.transform.position);
             // Viewport 0..1 scaled by canvas size, e.g. x 0.5 on an 1080-wide canvas gives 540.
-            return new Vector2(CanvasTransform.rect.width * screenPos.x,
-                CanvasTransform.rect.height * screenPos.y);
+            return new Vector2(CanvasTransform.rect.width * viewportPos.x,
+                CanvasTransform.rect.height * viewportPos.y);
         }
     }
 }
