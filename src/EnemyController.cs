@@ -121,7 +121,7 @@ namespace mobi.garnodor
             UpdatePackProgressText();
             // Refills the current HP to full for the level. Any damage already dealt to the
             // displayed enemy is dropped.
-            gd.tempData.curBossHp = HealthPoints;
+            gd.tempData.curEnemyHp = HealthPoints;
         }
 
         private void Update()
@@ -137,13 +137,13 @@ namespace mobi.garnodor
 
             // A fill ratio of current to max HP. HealthPoints is set whenever the enemy spawns or
             // the HUD refreshes, so it matches the current enemy's max HP.
-            EnemyHealthBar.fillAmount = (float) (gd.tempData.curBossHp / HealthPoints);
+            EnemyHealthBar.fillAmount = (float) (gd.tempData.curEnemyHp / HealthPoints);
             // The HP text is reformatted only when the value changes, which avoids building a
             // string every frame.
-            if (!storedCurHp.Equals(gd.tempData.curBossHp))
+            if (!storedCurHp.Equals(gd.tempData.curEnemyHp))
             {
-                storedCurHp = gd.tempData.curBossHp;
-                EnemyHealthText.text = NumericalFormatter.Format(gd.tempData.curBossHp);
+                storedCurHp = gd.tempData.curEnemyHp;
+                EnemyHealthText.text = NumericalFormatter.Format(gd.tempData.curEnemyHp);
             }
 
 
@@ -166,8 +166,8 @@ namespace mobi.garnodor
             // can. For example, with 15 s left, 100 DPS, 50 tap DPS and 2000 HP: 1500 < 2000 <
             // 2250, so the hint shows.
             if (curRemWithoutDelta > 20 && gd.tempData.bossTimer < 20 && gd.tempData.tapCount <= 8 &&
-                curDps * gd.tempData.bossTimer < gd.tempData.curBossHp &&
-                (curDps + tapDps) * gd.tempData.bossTimer > gd.tempData.curBossHp && curState >= TutorialState.TapExplanation)
+                curDps * gd.tempData.bossTimer < gd.tempData.curEnemyHp &&
+                (curDps + tapDps) * gd.tempData.bossTimer > gd.tempData.curEnemyHp && curState >= TutorialState.TapExplanation)
             {
                 HandController.Instance.ShowHand(EnemyHealthBar.gameObject, new Vector2(300, -300));
             }
@@ -261,7 +261,7 @@ namespace mobi.garnodor
                     {
                         textContainer = FloatingPlayerTextContainer;
                         DpsMeterController.Instance.AddDamage(projectile.Damage);
-                        gd.tempData.curBossHp -= projectile.Damage;
+                        gd.tempData.curEnemyHp -= projectile.Damage;
                     }
                     else
                     {
@@ -270,15 +270,15 @@ namespace mobi.garnodor
                         // in flight don't hurt the next enemy. Player taps ignore this immunity.
                         if (immunityTimer <= 0)
                         {
-                            gd.tempData.curBossHp -= projectile.Damage;
+                            gd.tempData.curEnemyHp -= projectile.Damage;
                         }
                     }
 
                     textContainer.AddText(NumericalFormatter.Format(projectile.Damage));
 
-                    if (gd.tempData.curBossHp <= 0)
+                    if (gd.tempData.curEnemyHp <= 0)
                     {
-                        gd.tempData.curBossHp = 0;
+                        gd.tempData.curEnemyHp = 0;
                         immunityTimer = 1;
                         AddGold(enemyPersistent.enemyLevel, enemyPersistent.enemySubLevel);
                         // While stuck at the boss, minion kills don't advance the pack. Only the
@@ -405,8 +405,8 @@ namespace mobi.garnodor
         private IEnumerator SpawnEnemyRoutine()
         {
             explosionFx.SetActive(false);
-            gd.tempData.curBossHp = gd.CalculateEnemyHealthByCurrentLevel();
-            HealthPoints = gd.tempData.curBossHp;
+            gd.tempData.curEnemyHp = gd.CalculateEnemyHealthByCurrentLevel();
+            HealthPoints = gd.tempData.curEnemyHp;
             yield return null;
 
             var isBoss = enemyPersistent.enemySubLevel == enemyStatic.packCount;

@@ -144,7 +144,7 @@ namespace Tests
             game.Run("wait 3");
             int hits = Regex.Matches(game.Show(), @"\bhit 24\b").Count;
             Assert.InRange(hits, 2, 4);
-            Assert.Equal(550 - 24 * hits, GameSession.Game.tempData.curBossHp, 0.01);
+            Assert.Equal(550 - 24 * hits, GameSession.Game.tempData.curEnemyHp, 0.01);
             game.Restart(d => d.WeaponsDict[-201].typeId = 2);
             Assert.Matches(@"floating: hit 114\b", game.Run("wait 3", "show"));
         }

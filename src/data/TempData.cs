@@ -6,7 +6,7 @@ namespace mobi.garnodor.data
     public class TempData
     {
         public float bossTimer;
-        public double curBossHp;
+        public double curEnemyHp;
         public double currentWeaponCost;
         public bool isWeaponDragging;
         public float modifiedOfflineDuration;
