@@ -232,11 +232,10 @@ namespace mobi.garnodor
         {
             transform.SetParent(target.transform.Find("PlacementPosition"));
 
-            // SlotsDict model is the slot object for current; the other weapon is reparented under
-            // its PlacementPosition.
-            var weaponModelOnTargetSlot = gd.persistentData.SlotsDict[current.instanceId].model;
+            // The other weapon is reparented under the PlacementPosition of the slot being left.
+            var currentSlotModel = gd.persistentData.SlotsDict[current.instanceId].model;
             gd.persistentData.WeaponsDict[weaponOnTargetSlot].model
-                .transform.SetParent(weaponModelOnTargetSlot.transform.Find("PlacementPosition"));
+                .transform.SetParent(currentSlotModel.transform.Find("PlacementPosition"));
 
             transform.localPosition = Vector3.zero;
             transform.localRotation = Quaternion.identity;
