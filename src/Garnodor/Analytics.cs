@@ -138,9 +138,9 @@ namespace Garnodor
                 return androidVersion;
             }
             // Reads Build.VERSION.SDK_INT through JNI, so this only works on an Android device.
-            IntPtr VersionClass = AndroidJNI.FindClass("android/os/Build$VERSION");
-            IntPtr fieldID = AndroidJNI.GetStaticFieldID(VersionClass, "SDK_INT", "I");
-            androidVersion = AndroidJNI.GetStaticIntField(VersionClass, fieldID);
+            IntPtr versionClass = AndroidJNI.FindClass("android/os/Build$VERSION");
+            IntPtr fieldID = AndroidJNI.GetStaticFieldID(versionClass, "SDK_INT", "I");
+            androidVersion = AndroidJNI.GetStaticIntField(versionClass, fieldID);
             return androidVersion;
         }
 
@@ -163,15 +163,15 @@ namespace Garnodor
         /// <param name="parameters">Parameters.</param>
         private static Dictionary<string, object> RemoveReservedKeys(Dictionary<string, object> parameters)
         {
-            Dictionary<string, object> newParameteres = new Dictionary<string, object>();
+            Dictionary<string, object> newParameters = new Dictionary<string, object>();
             foreach (KeyValuePair<string, object> entry in parameters)
             {
                 if (!isReservedKey(entry.Key))
                 {
-                    newParameteres[entry.Key] = entry.Value;
+                    newParameters[entry.Key] = entry.Value;
                 }
             }
-            return newParameteres;
+            return newParameters;
         }
 
         /// <summary>
@@ -534,9 +534,9 @@ namespace Garnodor
         /// Adds the values from a dictionary to the json object.
         /// Only numbers and strings are added; other types are reported as invalid.
         /// </summary>
-        /// <param name="jSONObject">J SO nO bject.</param>
+        /// <param name="jsonObject">The JSON object to add to.</param>
         /// <param name="parameters">Parameters.</param>
-        private static void AddValuesFromDictionaryToJsonObject(JSONObject jSONObject, Dictionary<string, object> parameters)
+        private static void AddValuesFromDictionaryToJsonObject(JSONObject jsonObject, Dictionary<string, object> parameters)
         {
             foreach (KeyValuePair<string, object> entry in parameters)
             {
@@ -549,11 +549,11 @@ namespace Garnodor
                     // becomes the double 0.1 rather than 0.100000001. Longs past 2^53 lose
                     // precision.
                     Double.TryParse(entry.Value.ToString(), out value);
-                    jSONObject.Add(entry.Key, new JSONNumber(value));
+                    jsonObject.Add(entry.Key, new JSONNumber(value));
                 }
                 else if (entry.Value is string)
                 {
-                    jSONObject.Add(entry.Key, new JSONString((string)entry.Value));
+                    jsonObject.Add(entry.Key, new JSONString((string)entry.Value));
                 }
                 else if (logLevel <= LogLevel.WARNING)
                 {
