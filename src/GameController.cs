@@ -319,17 +319,9 @@ namespace mobi.garnodor
             gd.persistentData.analyticsData.currentPrestigeActiveDuration = 0;
             gd.persistentData.analyticsData.firstCurrentPrestigePlayTime = DateTime.Now;
             gd.persistentData.persistentPlayerData.prestigeCount++;
-            gd.CalculateWeaponDamageMultiplierForPrestige();
-            gd.persistentData.playerData.weaponsDamageMultiplier = 1f;
-            var multipliers = gd.staticData.playerData.weaponsDamageMultiplierPerPrestige;
-            var prestigeCount = gd.persistentData.persistentPlayerData.prestigeCount;
             // Each prestige applies its own entry (capped at the last entry). For example, with
             // multipliers {1.5, 2} and a count of 3, the result is 1.5 × 2 × 2 = 6.
-            var multiplierIndex = Mathf.Min(prestigeCount - 1, multipliers.Length - 1);
-            for (var i = 0; i < prestigeCount; i++)
-            {
-                gd.persistentData.playerData.weaponsDamageMultiplier *= multipliers[Mathf.Min(i, multiplierIndex)];
-            }
+            gd.CalculateWeaponDamageMultiplierForPrestige();
             gd.InitData();
             levelGenerator.InitCastle();
             PlayerLevelHelper.Instance.CalculateCurrentLevel();
